@@ -45,14 +45,13 @@ public class GameControll : NetworkBehaviour {
 	}
 
     /// <summary>
-    /// Formats as minutes:seconds, e.g. 125.7 gives "2:05". Exactly 60 stays "0:60" because the
-    /// loop needs time &gt; 60.
+    /// Formats as minutes:seconds, e.g. 125.7 gives "2:05" and exactly 60 gives "1:00".
     /// </summary>
     public string timeToStr()
     {
         float time = timeToEnd;
         float min = 0;
-        while(time>60){
+        while(time>=60){
             min++;
             time -= 60;
         }

@@ -18,11 +18,49 @@ public class ItemObject : NetworkBehaviour
     public Rigidbody rb;
     Camera cam;
 
+    private static int kCmdCmdResetSpawner;
+
     [Command]
     public void CmdResetSpawner()
     {
         if (spawner != null)
             spawner.Reset();
+    }
+
+    protected static void InvokeCmdCmdResetSpawner(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdResetSpawner called on client.");
+            return;
+        }
+        ((ItemObject)obj).CmdResetSpawner();
+    }
+    public void CallCmdResetSpawner()
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdResetSpawner called on server.");
+            return;
+        }
+        if (base.isServer)
+        {
+            this.CmdResetSpawner();
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)ItemObject.kCmdCmdResetSpawner);
+        networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+        base.SendCommandInternal(networkWriter, 0, "CmdResetSpawner");
+    }
+
+    static ItemObject()
+    {
+        ItemObject.kCmdCmdResetSpawner = 1760248413;
+        NetworkBehaviour.RegisterCommandDelegate(typeof(ItemObject), ItemObject.kCmdCmdResetSpawner, new NetworkBehaviour.CmdDelegate(ItemObject.InvokeCmdCmdResetSpawner));
+        NetworkCRC.RegisterBehaviour("ItemObject", 0);
     }
 	// Use this for initialization
 	void Start () {

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class UIExtensions
+{
+    public static RectTransform rectTransform(this Component component)
+    {
+        return (RectTransform)component.transform;
+    }
+}
