@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.Networking.Match;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -16,7 +18,9 @@ public static class Program
 {
     static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
     static bool echo;
-    static Vector2? pointerUp;
+    static string guiLabel;
+    static int guiTries;
+    static Vector2 guiAt;
 
     public static int Main(string[] args)
     {
@@ -35,7 +39,7 @@ public static class Program
         }
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-        echo = fast && Console.IsInputRedirected;
+        echo = Console.IsInputRedirected;
         Scenes.Register();
         SceneManager.LoadScene(first);
         Engine.Frame();
@@ -51,34 +55,44 @@ public static class Program
         int waiting = 0;
         while (!Engine.QuitRequested)
         {
+            if (fast)
+            {
+                if (!Run(lines.Take())) break;
+                continue;
+            }
             int frames = 1;
-            if (fast) frames = Apply(lines.Take());
+            if (waiting > 0) waiting--;
             else
             {
                 string l;
-                while (waiting == 0 && lines.TryTake(out l))
+                while (lines.TryTake(out l))
                 {
                     int n = Apply(l);
                     if (n < 0) { frames = -1; break; }
                     if (n > 0) { waiting = n - 1; break; }
                 }
-                if (waiting > 0) waiting--;
             }
             if (frames < 0) break;
-            for (int i = 0; i < frames && !Engine.QuitRequested; i++)
-            {
-                Engine.Frame();
-                if (pointerUp != null) { Input.SetPointer(pointerUp.Value, false); pointerUp = null; }
-                if (!fast)
-                {
-                    tick++;
-                    long due = (long)(tick * Engine.FixedStep * 1000) - clock.ElapsedMilliseconds;
-                    if (due > 0) Thread.Sleep((int)due);
-                }
-            }
+            Engine.Frame();
+            if (guiLabel != null) GuiCheck();
+            tick++;
+            long due = (long)(tick * Engine.FixedStep * 1000) - clock.ElapsedMilliseconds;
+            if (due > 0) Thread.Sleep((int)due);
         }
         Engine.Quit();
         return 0;
+    }
+
+    // Applies one action and runs its frames, as --fast does; false once it asks to quit.
+    public static bool Run(string line)
+    {
+        int frames = Apply(line);
+        for (int i = 0; (i < frames || guiLabel != null) && !Engine.QuitRequested; i++)
+        {
+            Engine.Frame();
+            if (guiLabel != null) GuiCheck();
+        }
+        return frames >= 0;
     }
 
     // Applies one line; returns the frames to run after it (0 for none, -1 to quit).
@@ -107,12 +121,15 @@ public static class Program
                 case "untouch": Touch(rest).onUp.Invoke(); break;
                 case "gui": Gui(rest); break;
                 case "scene": SceneManager.LoadScene(rest); break;
+                case "match": Match(rest); break;
+                case "nomatch": Service().ListMatches(0, 100, rest, r => { foreach (var m in r.matches) if (m.name == rest) Service().DestroyMatch(m.networkId, null); }); break;
                 default: Console.WriteLine("? unknown action: " + verb); return 0;
             }
         }
         catch (Exception e)
         {
-            Console.WriteLine("? " + line + ": " + (e is TargetNotFound ? e.Message : e.ToString()));
+            if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+            Console.WriteLine("? " + line + ": " + (e is TargetNotFound ? e.Message : e.GetType().Name + ": " + e.Message));
             return 0;
         }
         return 1;
@@ -197,15 +214,55 @@ public static class Program
         return a;
     }
 
+    // Presses the IMGUI button at its last drawn place; IMGUI lays out anew each frame, so a press
+    // that the next frame's layout moved away from is aimed again (up to 5 times).
     static void Gui(string label)
     {
+        if (!Aim(label)) throw new TargetNotFound("no IMGUI button " + label);
+        guiLabel = label;
+        guiTries = 0;
+    }
+
+    static bool Aim(string label)
+    {
         var bs = GUI.LastButtons.Where(b => b.label == label).ToList();
-        if (bs.Count == 0) throw new TargetNotFound("no IMGUI button " + label);
+        if (bs.Count == 0) return false;
         Rect r = bs[0].rect;
+        Input.SetPointer(guiAt, false);
         // IMGUI rects run top-down, the pointer bottom-up.
-        var p = new Vector2(r.x + r.width / 2, Screen.height - (r.y + r.height / 2));
-        Input.SetPointer(p, true);
-        pointerUp = p;
+        guiAt = new Vector2(r.x + r.width / 2, Screen.height - (r.y + r.height / 2));
+        Input.SetPointer(guiAt, true);
+        return true;
+    }
+
+    static void GuiCheck()
+    {
+        var p = new Vector2(guiAt.x, Screen.height - guiAt.y);
+        if (GUI.LastButtons.Any(b => b.label == guiLabel && b.rect.Contains(p)) || ++guiTries >= 5 || !Aim(guiLabel))
+        {
+            if (guiTries >= 5) Console.WriteLine("? gui " + guiLabel + ": missed");
+            Input.SetPointer(guiAt, false);
+            guiLabel = null;
+        }
+    }
+
+    // The matchmaking service as other players fill it: a match hosted at 127.0.0.1:7777.
+    static NetworkMatch service;
+    static NetworkMatch Service()
+    {
+        if (service == null)
+        {
+            GameObject g = new GameObject("MatchService");
+            Object.DontDestroyOnLoad(g);
+            service = g.AddComponent<NetworkMatch>();
+        }
+        return service;
+    }
+
+    static void Match(string rest)
+    {
+        var (name, size) = rest.Contains(' ') ? Split(rest) : (rest, "6");
+        Service().CreateMatch(name, uint.Parse(size), true, "", null);
     }
 
     static string One(string s) { return s == null ? "" : s.Trim('\n').Replace("\n", " | "); }
@@ -231,6 +288,8 @@ public static class Program
                 + (i.color.a < 1 ? " alpha=" + i.color.a.ToString("0.##") : "") + (i.enabled ? "" : " (hidden)");
             if (s.Length > 0) Console.WriteLine("image " + i.gameObject.name + s);
         }
+        Camera cam = Camera.main;
+        if (cam != null) Console.WriteLine("camera at " + cam.transform.position + " looking " + cam.transform.forward);
         foreach (var b in GUI.LastButtons) Console.WriteLine("gui \"" + b.label + "\" at " + b.rect.x + "," + b.rect.y);
         foreach (var t in GUI.LastTextures) Console.WriteLine("texture " + t.name + " at " + (int)t.rect.x + "," + (int)t.rect.y);
         Console.WriteLine("---");

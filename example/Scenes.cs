@@ -40,7 +40,6 @@ public static class Scenes
         Texture2D t = new Texture2D(8, 8);
         t.name = name;
         s = Sprite.Create(t, new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
-        s.name = name;
         return sprites[name] = s;
     }
 
@@ -225,7 +224,7 @@ public static class Scenes
         p.AddComponent<PlayerInput>().enabled = false;
         PlayerAI ai = p.AddComponent<PlayerAI>();
         ai.enabled = false;
-        ai.difficult = PlayerAI.Difficulty.easy;
+        ai.difficult = PlayerAI.Difficulty.expert;
         ai.RC_Mask = Mask(0, PlayerLayer);
         p.AddComponent<PlayeUI>().aimcross_color = Color.white;
         ItemPicker ip = p.AddComponent<ItemPicker>();
@@ -474,13 +473,13 @@ public static class Scenes
     static void Map()
     {
         Transform level = Go("Level", null).transform;
-        Box("Ground", level, new Vector3(0, -0.51f, 0), new Vector3(60, 1, 60));
-        Box("WallNorth", level, new Vector3(0, 2, 30), new Vector3(60, 4, 1));
-        Box("WallSouth", level, new Vector3(0, 2, -30), new Vector3(60, 4, 1));
-        Box("WallEast", level, new Vector3(30, 2, 0), new Vector3(1, 4, 60));
-        Box("WallWest", level, new Vector3(-30, 2, 0), new Vector3(1, 4, 60));
-        Box("CoverNorth", level, new Vector3(0, 1, 6), new Vector3(2, 2, 4));
-        Box("CoverSouth", level, new Vector3(0, 1, -6), new Vector3(2, 2, 4));
+        Box("Ground", level, new Vector3(0, -0.51f, 0), new Vector3(40, 1, 40));
+        Box("WallNorth", level, new Vector3(0, 2, 20), new Vector3(40, 4, 1));
+        Box("WallSouth", level, new Vector3(0, 2, -20), new Vector3(40, 4, 1));
+        Box("WallEast", level, new Vector3(20, 2, 0), new Vector3(1, 4, 40));
+        Box("WallWest", level, new Vector3(-20, 2, 0), new Vector3(1, 4, 40));
+        Box("CoverNorth", level, new Vector3(0, 1, 5), new Vector3(2, 2, 3));
+        Box("CoverSouth", level, new Vector3(0, 1, -5), new Vector3(2, 2, 3));
 
         Spawns sp = Go("Spawns", null).AddComponent<Spawns>();
         sp.spawns = new Spawns.TeamSpawns[2];
@@ -488,7 +487,7 @@ public static class Scenes
         {
             sp.spawns[t].positions = new Transform[3];
             for (int i = 0; i < 3; i++)
-                sp.spawns[t].positions[i] = Go("Team" + t + "Spawn" + i, sp.transform, t == 0 ? -20 : 20, 0, (i - 1) * 0.5f).transform;
+                sp.spawns[t].positions[i] = Go("Team" + t + "Spawn" + i, sp.transform, t == 0 ? -12 : 12, 0, (i - 1) * 0.5f).transform;
         }
 
         GameObject gc = Go("GameControll", null);
@@ -498,13 +497,13 @@ public static class Scenes
         GameObject wp = Go("Way points", null);
         wp.tag = "Way points";
         ScriptForPoints pts = wp.AddComponent<ScriptForPoints>();
-        pts.PointsDestination = Ring("Walk", wp.transform, 12, 0);
-        pts.PointsTargeting = Ring("Look", wp.transform, 14, 1.5f);
-        pts.PointsDestination_For_Camper = Ring("Camp", wp.transform, 8, 0);
-        pts.PointsTargeting_For_Camper = Ring("CampLook", wp.transform, 16, 1.5f);
+        pts.PointsDestination = Ring("Walk", wp.transform, 7, 0);
+        pts.PointsTargeting = Ring("Look", wp.transform, 10, 1.5f);
+        pts.PointsDestination_For_Camper = Ring("Camp", wp.transform, 5, 0);
+        pts.PointsTargeting_For_Camper = Ring("CampLook", wp.transform, 11, 1.5f);
 
-        Spawner("WeaponSpawner", -19, -0.5f, Weapons[1], 15);
-        Spawner("AmmoSpawner", -19, 0.5f, Ammo, 10);
+        Spawner("WeaponSpawner", -11, -0.5f, Weapons[1], 15);
+        Spawner("AmmoSpawner", -11, 0.5f, Ammo, 10);
         Go("FloatOrigin", null).AddComponent<FloatOrigin>();
     }
 

@@ -289,6 +289,7 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
 			else Curent_Speed_for_Accuracy -= Time.deltaTime;
 			Shoot();
 		}
+		else alert = false;
 	}
 
 	private float Curent_timeForReactionSpeed;

@@ -50,7 +50,7 @@ public class PlayerControl : NetworkBehaviour
   // Radians, positive when v2 lies to the right of v1 around n.
   public static float AngleSigned(Vector3 v1, Vector3 v2, Vector3 n)
   {
-    return (float)System.Math.Atan2(Vector3.Dot(n, Vector3.Cross(v1, v2)), Vector3.Dot(v1, v2));
+    return Mathf.Atan2(Vector3.Dot(n, Vector3.Cross(v1, v2)), Vector3.Dot(v1, v2));
   }
 
   void Awake()
@@ -147,7 +147,7 @@ public class PlayerControl : NetworkBehaviour
   {
     GetComponent<PlayerAI>().enabled = false;
     GetComponent<PlayerInput>().enabled = hasAuthority;
-    if (!hasAuthority) return;
+    if (!hasAuthority) { RemoveHud(); return; }
     PlayerLogics plog = GetComponent<PlayerLogics>();
     CameraRig.instance.target = transform;
     Aimer.camgroup = plog.team;
@@ -163,7 +163,15 @@ public class PlayerControl : NetworkBehaviour
   {
     GetComponent<PlayerAI>().enabled = true;
     GetComponent<PlayerInput>().enabled = false;
+    RemoveHud();
     if (isServer) GetComponent<PlayerLogics>().Networkis_bot = true;
+  }
+
+  // The HUD and the pick buttons belong to the local player alone.
+  void RemoveHud()
+  {
+    Destroy(GetComponent<PlayeUI>());
+    Destroy(GetComponent<ItemPicker>());
   }
 
   [ClientRpc]
