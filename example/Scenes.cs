@@ -226,8 +226,11 @@ public static class Scenes
         ai.enabled = false;
         ai.difficult = PlayerAI.Difficulty.expert;
         ai.RC_Mask = Mask(0, PlayerLayer);
-        p.AddComponent<PlayeUI>().aimcross_color = Color.white;
+        PlayeUI ui = p.AddComponent<PlayeUI>();
+        ui.aimcross_color = Color.white;
+        ui.enabled = false;
         ItemPicker ip = p.AddComponent<ItemPicker>();
+        ip.enabled = false;
         ip.button_style = new GUIStyle();
         ip.pickables = new List<ItemObject>();
         ip.btn_padding = 5;

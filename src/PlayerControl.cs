@@ -148,6 +148,7 @@ public class PlayerControl : NetworkBehaviour
     GetComponent<PlayerAI>().enabled = false;
     GetComponent<PlayerInput>().enabled = hasAuthority;
     if (!hasAuthority) { RemoveHud(); return; }
+    GetComponent<PlayeUI>().enabled = GetComponent<ItemPicker>().enabled = true;
     PlayerLogics plog = GetComponent<PlayerLogics>();
     CameraRig.instance.target = transform;
     Aimer.camgroup = plog.team;

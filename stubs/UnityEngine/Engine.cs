@@ -300,7 +300,7 @@ namespace UnityEngine
         {
             for (var t = type; t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (IsEngine(t) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && (IsEngine(t) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
                         yield return f;
         }
         static void CopyFields(object s, object d, Dictionary<Object, Object> map, int depth)
