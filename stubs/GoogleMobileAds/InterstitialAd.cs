@@ -1,19 +1,16 @@
-// Stand-in for the mobile ads plugin (GoogleMobileAds.Api): a full-screen ad that loads and shows at once.
+// Stand-in for the mobile ads plugin (GoogleMobileAds.Api): full-screen ads that load and show at once.
 using System;
 
 namespace GoogleMobileAds.Api
 {
-    public class InterstitialAd
+    public abstract class FullScreenAd
     {
-        readonly string adUnitId;
         bool loaded;
 
         public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
-        public InterstitialAd(string adUnitId) { this.adUnitId = adUnitId; }
-
-        public void LoadAd(AdRequest request)
+        protected void Load(string adUnitId)
         {
             loaded = !string.IsNullOrEmpty(adUnitId);
             if (loaded)
@@ -29,10 +26,22 @@ namespace GoogleMobileAds.Api
             if (!loaded)
                 return;
             OnAdOpening?.Invoke(this, EventArgs.Empty);
+            Playing();
             loaded = false;
             OnAdClosed?.Invoke(this, EventArgs.Empty);
         }
 
+        protected virtual void Playing() { }
+
         public void Destroy() { loaded = false; }
+    }
+
+    public class InterstitialAd : FullScreenAd
+    {
+        readonly string adUnitId;
+
+        public InterstitialAd(string adUnitId) { this.adUnitId = adUnitId; }
+
+        public void LoadAd(AdRequest request) { Load(adUnitId); }
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace GoogleMobileAds.Api
 {
-    public class RewardBasedVideoAd
+    public class RewardBasedVideoAd : FullScreenAd
     {
         static RewardBasedVideoAd instance = new RewardBasedVideoAd();
         public static RewardBasedVideoAd Instance { get { return instance; } }
@@ -17,32 +17,15 @@ namespace GoogleMobileAds.Api
             Engine.Resetting += () => { instance = new RewardBasedVideoAd(); NextReward = new Reward(); };
         }
 
-        bool loaded;
-
-        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdStarted, OnAdClosed, OnAdLeavingApplication;
-        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdStarted;
         public event EventHandler<Reward> OnAdRewarded;
 
-        public void LoadAd(AdRequest request, string adUnitId)
-        {
-            loaded = !string.IsNullOrEmpty(adUnitId);
-            if (loaded)
-                OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            else
-                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad unit id" });
-        }
+        public void LoadAd(AdRequest request, string adUnitId) { Load(adUnitId); }
 
-        public bool IsLoaded() { return loaded; }
-
-        public void Show()
+        protected override void Playing()
         {
-            if (!loaded)
-                return;
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
             OnAdStarted?.Invoke(this, EventArgs.Empty);
             OnAdRewarded?.Invoke(this, NextReward);
-            loaded = false;
-            OnAdClosed?.Invoke(this, EventArgs.Empty);
         }
     }
 }
