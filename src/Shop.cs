@@ -57,7 +57,7 @@ public class Shop : MonoBehaviour
       } else {
         price_text.text = price[num].ToString() ;
         buy_btn.GetComponentInChildren<Text>().text = "Buy";
-        buy_btn.interactable = price[num] < Shop.instance.money;
+        buy_btn.interactable = price[num] <= Shop.instance.money;
       }
     }
 
