@@ -151,6 +151,7 @@ public static class Scenes
         };
         GameObject ammo = Go("Ammo", null);
         ammo.AddComponent<NetworkIdentity>();
+        ammo.AddComponent<NetworkTransform>();
         ammo.AddComponent<Rigidbody>();
         ItemObject io = ammo.AddComponent<ItemObject>();
         io.name = "Ammo";
@@ -176,6 +177,7 @@ public static class Scenes
         GameObject g = Go(name, null);
         g.tag = "Weapon";
         g.AddComponent<NetworkIdentity>();
+        g.AddComponent<NetworkTransform>();
         g.AddComponent<Rigidbody>();
         Weapon w = g.AddComponent<Weapon>();
         w.name = name;
@@ -197,7 +199,9 @@ public static class Scenes
         p.tag = "Player";
         p.layer = PlayerLayer;
         p.AddComponent<NetworkIdentity>();
+        p.AddComponent<NetworkTransform>();
         Animator anim = p.AddComponent<Animator>();
+        anim.forwardSpeed = anim.strafeSpeed = 3.5f; // the controller's root motion: metres a second
         PlayerControl pc = p.AddComponent<PlayerControl>();
         p.AddComponent<NavMeshAgent>().speed = 3.5f;
         BoxCollider body = p.AddComponent<BoxCollider>();
@@ -209,6 +213,7 @@ public static class Scenes
         Go("LeftFoot", hips, -0.15f, -0.95f, 0);
         Go("RightFoot", hips, 0.15f, -0.95f, 0);
         pc.hand = Go("RightHand", p.transform, 0.3f, 1.3f, 0.5f).transform;
+        pc.camera_pivot = Go("CameraPivot", p.transform, 0.8f, 1.6f, 0).transform;
         pc.hp.value = pc.hp.maxvalue = 100;
         pc.wpn = new Weapon[2];
 
@@ -356,6 +361,7 @@ public static class Scenes
         ns.AddComponent<Immortal>();
         PrefabManager pm = ns.AddComponent<PrefabManager>();
         net.playerPrefab = Player;
+        net.spawnPrefabs.Add(Ammo);
         pm.weapons = Weapons;
         pm.default_weapon = 0;
         pm.character_prefab = Player;

@@ -205,7 +205,7 @@ public class NetServer : NetworkManager
         player.GetComponent<NetworkIdentity>().AssignClientAuthority(conn);
         pctrl.AddDefWpn();
         pctrl.CallRpcSetupPlayer();
-        NetworkServer.SendToClient(conn.connectionId, (short)(MsgType.TeamInfo), new TeamInfo(extraMessage.team, teams[extraMessage.team]));
+        foreach (NetworkConnection nc in NetworkServer.connections) NetworkServer.SendToClient(nc.connectionId, (short)(MsgType.TeamInfo), new TeamInfo(extraMessage.team, teams[extraMessage.team]));
     }
     #endregion
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using System.Runtime.InteropServices;
 
 public class PlayerControl : NetworkBehaviour
 {
@@ -19,9 +20,10 @@ public class PlayerControl : NetworkBehaviour
   public Stat hp;
   public HealthBar hp_bar;
   public Transform hand;
+  public Transform camera_pivot; // the camera rig's target, at shoulder height
   public Weapon[] wpn;
-  public int cur_wpn;
-  public Vector3 aim;
+  [SyncVar]public int cur_wpn;
+  [SyncVar]public Vector3 aim;
   public float radar_time = 3f; // how long a shot shows the shooter on the radar
 
   Animator anim;
@@ -86,14 +88,14 @@ public class PlayerControl : NetworkBehaviour
   [Command]
   public void CmdSetAim(Vector3 pos)
   {
-    aim = pos;
+    Networkaim = pos;
   }
 
   [Command]
   public void CmdShoot()
   {
     Weapon w = wpn[cur_wpn];
-    if (hp.value <= 0 || w == null || !w.CanShoot()) return;
+    if (hp.value <= 0 || !w.CanShoot()) return;
     w.Shoot();
     CallRpcFire(aim);
   }
@@ -101,7 +103,7 @@ public class PlayerControl : NetworkBehaviour
   [Command]
   public void CmdReload()
   {
-    if (wpn[cur_wpn] != null) wpn[cur_wpn].Reload();
+    wpn[cur_wpn].Reload();
   }
 
   [Command]
@@ -112,7 +114,7 @@ public class PlayerControl : NetworkBehaviour
       int s = ((cur_wpn + dir * i) % wpn.Length + wpn.Length) % wpn.Length;
       if (wpn[s] != null)
       {
-        cur_wpn = s;
+        Networkcur_wpn = s;
         return;
       }
     }
@@ -132,6 +134,8 @@ public class PlayerControl : NetworkBehaviour
   public void CmdRespawn(bool bot)
   {
     if (hp.value > 0) return;
+    foreach (Weapon w in wpn)
+      if (w != null) w.Refill();
     CallRpcSetPosition(Spawns.GetTeamSpawnPos(GetComponent<PlayerLogics>().team));
     CallRpcRespawn();
   }
@@ -145,14 +149,13 @@ public class PlayerControl : NetworkBehaviour
   [ClientRpc]
   public void RpcSetupPlayer()
   {
-    GetComponent<PlayerAI>().enabled = false;
+    Destroy(GetComponent<PlayerAI>());
     GetComponent<PlayerInput>().enabled = hasAuthority;
     if (!hasAuthority) { RemoveHud(); return; }
     GetComponent<PlayeUI>().enabled = GetComponent<ItemPicker>().enabled = true;
     PlayerLogics plog = GetComponent<PlayerLogics>();
-    CameraRig.instance.target = transform;
+    CameraRig.instance.target = camera_pivot;
     Aimer.camgroup = plog.team;
-    InputCanvas.instance.BuildWeaponList(plog);
     InputCanvas.instance.resp_btn.onClick.RemoveAllListeners();
     InputCanvas.instance.resp_btn.onClick.AddListener(() => { CallCmdRespawn(false); });
     InputCanvas.instance.switch_wpn.onClick.RemoveAllListeners();
@@ -162,7 +165,8 @@ public class PlayerControl : NetworkBehaviour
   [ClientRpc]
   public void RpcSetupBot()
   {
-    GetComponent<PlayerAI>().enabled = true;
+    // Bots think on the server only.
+    GetComponent<PlayerAI>().enabled = isServer;
     GetComponent<PlayerInput>().enabled = false;
     RemoveHud();
     if (isServer) GetComponent<PlayerLogics>().Networkis_bot = true;
@@ -180,6 +184,9 @@ public class PlayerControl : NetworkBehaviour
   {
     GameObject obj = ClientScene.FindLocalObject(id);
     Weapon w = obj.GetComponent<Weapon>();
+    // The weapon answers its holder's commands (CmdAddMagazine).
+    NetworkConnection owner = GetComponent<NetworkIdentity>().clientAuthorityOwner;
+    if (isServer && owner != null) obj.GetComponent<NetworkIdentity>().AssignClientAuthority(owner);
     obj.GetComponent<Rigidbody>().isKinematic = true;
     obj.transform.SetParent(hand);
     obj.transform.localPosition = Vector3.zero;
@@ -194,6 +201,8 @@ public class PlayerControl : NetworkBehaviour
   {
     Weapon w = wpn[slot];
     if (w == null) return;
+    NetworkConnection owner = GetComponent<NetworkIdentity>().clientAuthorityOwner;
+    if (isServer && owner != null) w.GetComponent<NetworkIdentity>().RemoveClientAuthority(owner);
     wpn[slot] = null;
     w.transform.SetParent(null);
     w.GetComponent<Rigidbody>().isKinematic = false;
@@ -222,7 +231,6 @@ public class PlayerControl : NetworkBehaviour
   public void RpcFire(Vector3 to)
   {
     Weapon w = wpn[cur_wpn];
-    if (w == null) return;
     GameObject p = (GameObject)Instantiate(w.projectile, w.Hole.position, Quaternion.LookRotation(to - w.Hole.position));
     p.GetComponent<Projectile>().from = this;
     GetComponent<RadarPoint>().TimeAfterLastShot = radar_time;
@@ -240,265 +248,479 @@ public class PlayerControl : NetworkBehaviour
     CameraRig.instance.enableRotation = true;
   }
 
+  void UNetVersion(){}
+
+  public int Networkcur_wpn
+  {
+    get
+    {
+      return this.cur_wpn;
+    }
+    [param: In]
+    set
+    {
+      base.SetSyncVar<int>(value, ref this.cur_wpn, 1u);
+    }
+  }
+  public Vector3 Networkaim
+  {
+    get
+    {
+      return this.aim;
+    }
+    [param: In]
+    set
+    {
+      base.SetSyncVar<Vector3>(value, ref this.aim, 2u);
+    }
+  }
   protected static void InvokeCmdCmdSetAim(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkServer.active) { Debug.LogError("Command CmdSetAim called on client."); return; }
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("Command CmdSetAim called on client.");
+      return;
+    }
     ((PlayerControl)obj).CmdSetAim(reader.ReadVector3());
   }
   public void CallCmdSetAim(Vector3 pos)
   {
-    if (!NetworkClient.active) { Debug.LogError("Command function CmdSetAim called on server."); return; }
-    if (isServer) { CmdSetAim(pos); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)5);
-    writer.WritePackedUInt32((uint)kCmdCmdSetAim);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(pos);
-    SendCommandInternal(writer, 0, "CmdSetAim");
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("Command function CmdSetAim called on server.");
+      return;
+    }
+    if (base.isServer)
+    {
+      this.CmdSetAim(pos);
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)5);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kCmdCmdSetAim);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(pos);
+    base.SendCommandInternal(networkWriter, 0, "CmdSetAim");
   }
   protected static void InvokeCmdCmdShoot(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkServer.active) { Debug.LogError("Command CmdShoot called on client."); return; }
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("Command CmdShoot called on client.");
+      return;
+    }
     ((PlayerControl)obj).CmdShoot();
   }
   public void CallCmdShoot()
   {
-    if (!NetworkClient.active) { Debug.LogError("Command function CmdShoot called on server."); return; }
-    if (isServer) { CmdShoot(); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)5);
-    writer.WritePackedUInt32((uint)kCmdCmdShoot);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    SendCommandInternal(writer, 0, "CmdShoot");
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("Command function CmdShoot called on server.");
+      return;
+    }
+    if (base.isServer)
+    {
+      this.CmdShoot();
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)5);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kCmdCmdShoot);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    base.SendCommandInternal(networkWriter, 0, "CmdShoot");
   }
   protected static void InvokeCmdCmdReload(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkServer.active) { Debug.LogError("Command CmdReload called on client."); return; }
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("Command CmdReload called on client.");
+      return;
+    }
     ((PlayerControl)obj).CmdReload();
   }
   public void CallCmdReload()
   {
-    if (!NetworkClient.active) { Debug.LogError("Command function CmdReload called on server."); return; }
-    if (isServer) { CmdReload(); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)5);
-    writer.WritePackedUInt32((uint)kCmdCmdReload);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    SendCommandInternal(writer, 0, "CmdReload");
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("Command function CmdReload called on server.");
+      return;
+    }
+    if (base.isServer)
+    {
+      this.CmdReload();
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)5);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kCmdCmdReload);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    base.SendCommandInternal(networkWriter, 0, "CmdReload");
   }
   protected static void InvokeCmdCmdSwitchWeapon(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkServer.active) { Debug.LogError("Command CmdSwitchWeapon called on client."); return; }
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("Command CmdSwitchWeapon called on client.");
+      return;
+    }
     ((PlayerControl)obj).CmdSwitchWeapon((int)reader.ReadPackedUInt32());
   }
   public void CallCmdSwitchWeapon(int dir)
   {
-    if (!NetworkClient.active) { Debug.LogError("Command function CmdSwitchWeapon called on server."); return; }
-    if (isServer) { CmdSwitchWeapon(dir); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)5);
-    writer.WritePackedUInt32((uint)kCmdCmdSwitchWeapon);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.WritePackedUInt32((uint)dir);
-    SendCommandInternal(writer, 0, "CmdSwitchWeapon");
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("Command function CmdSwitchWeapon called on server.");
+      return;
+    }
+    if (base.isServer)
+    {
+      this.CmdSwitchWeapon(dir);
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)5);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kCmdCmdSwitchWeapon);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.WritePackedUInt32((uint)dir);
+    base.SendCommandInternal(networkWriter, 0, "CmdSwitchWeapon");
   }
   protected static void InvokeCmdCmdAddWeapon(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkServer.active) { Debug.LogError("Command CmdAddWeapon called on client."); return; }
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("Command CmdAddWeapon called on client.");
+      return;
+    }
     ((PlayerControl)obj).CmdAddWeapon(reader.ReadNetworkId());
   }
   public void CallCmdAddWeapon(NetworkInstanceId id)
   {
-    if (!NetworkClient.active) { Debug.LogError("Command function CmdAddWeapon called on server."); return; }
-    if (isServer) { CmdAddWeapon(id); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)5);
-    writer.WritePackedUInt32((uint)kCmdCmdAddWeapon);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(id);
-    SendCommandInternal(writer, 0, "CmdAddWeapon");
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("Command function CmdAddWeapon called on server.");
+      return;
+    }
+    if (base.isServer)
+    {
+      this.CmdAddWeapon(id);
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)5);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kCmdCmdAddWeapon);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(id);
+    base.SendCommandInternal(networkWriter, 0, "CmdAddWeapon");
   }
   protected static void InvokeCmdCmdRespawn(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkServer.active) { Debug.LogError("Command CmdRespawn called on client."); return; }
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("Command CmdRespawn called on client.");
+      return;
+    }
     ((PlayerControl)obj).CmdRespawn(reader.ReadBoolean());
   }
   public void CallCmdRespawn(bool bot)
   {
-    if (!NetworkClient.active) { Debug.LogError("Command function CmdRespawn called on server."); return; }
-    if (isServer) { CmdRespawn(bot); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)5);
-    writer.WritePackedUInt32((uint)kCmdCmdRespawn);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(bot);
-    SendCommandInternal(writer, 0, "CmdRespawn");
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("Command function CmdRespawn called on server.");
+      return;
+    }
+    if (base.isServer)
+    {
+      this.CmdRespawn(bot);
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)5);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kCmdCmdRespawn);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(bot);
+    base.SendCommandInternal(networkWriter, 0, "CmdRespawn");
   }
   protected static void InvokeRpcRpcSetPosition(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcSetPosition called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcSetPosition called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcSetPosition(reader.ReadVector3());
   }
   public void CallRpcSetPosition(Vector3 pos)
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcSetPosition called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcSetPosition);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(pos);
-    SendRPCInternal(writer, 0, "RpcSetPosition");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcSetPosition called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcSetPosition);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(pos);
+    base.SendRPCInternal(networkWriter, 0, "RpcSetPosition");
   }
   protected static void InvokeRpcRpcSetupPlayer(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcSetupPlayer called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcSetupPlayer called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcSetupPlayer();
   }
   public void CallRpcSetupPlayer()
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcSetupPlayer called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcSetupPlayer);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    SendRPCInternal(writer, 0, "RpcSetupPlayer");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcSetupPlayer called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcSetupPlayer);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    base.SendRPCInternal(networkWriter, 0, "RpcSetupPlayer");
   }
   protected static void InvokeRpcRpcSetupBot(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcSetupBot called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcSetupBot called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcSetupBot();
   }
   public void CallRpcSetupBot()
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcSetupBot called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcSetupBot);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    SendRPCInternal(writer, 0, "RpcSetupBot");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcSetupBot called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcSetupBot);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    base.SendRPCInternal(networkWriter, 0, "RpcSetupBot");
   }
   protected static void InvokeRpcRpcAddWeapon(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcAddWeapon called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcAddWeapon called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcAddWeapon(reader.ReadNetworkId());
   }
   public void CallRpcAddWeapon(NetworkInstanceId id)
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcAddWeapon called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcAddWeapon);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(id);
-    SendRPCInternal(writer, 0, "RpcAddWeapon");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcAddWeapon called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcAddWeapon);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(id);
+    base.SendRPCInternal(networkWriter, 0, "RpcAddWeapon");
   }
   protected static void InvokeRpcRpcThrowWeapon(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcThrowWeapon called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcThrowWeapon called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcThrowWeapon((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
   }
   public void CallRpcThrowWeapon(int slot, bool drop)
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcThrowWeapon called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcThrowWeapon);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.WritePackedUInt32((uint)slot);
-    writer.Write(drop);
-    SendRPCInternal(writer, 0, "RpcThrowWeapon");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcThrowWeapon called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcThrowWeapon);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.WritePackedUInt32((uint)slot);
+    networkWriter.Write(drop);
+    base.SendRPCInternal(networkWriter, 0, "RpcThrowWeapon");
   }
   protected static void InvokeRpcRpcTakeDamage(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcTakeDamage called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcTakeDamage called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcTakeDamage(reader.ReadSingle(), reader.ReadVector3(), reader.ReadNetworkId());
   }
   public void CallRpcTakeDamage(float amount, Vector3 dir, NetworkInstanceId from)
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcTakeDamage called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcTakeDamage);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(amount);
-    writer.Write(dir);
-    writer.Write(from);
-    SendRPCInternal(writer, 0, "RpcTakeDamage");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcTakeDamage called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcTakeDamage);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(amount);
+    networkWriter.Write(dir);
+    networkWriter.Write(from);
+    base.SendRPCInternal(networkWriter, 0, "RpcTakeDamage");
   }
   protected static void InvokeRpcRpcFire(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcFire called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcFire called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcFire(reader.ReadVector3());
   }
   public void CallRpcFire(Vector3 to)
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcFire called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcFire);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    writer.Write(to);
-    SendRPCInternal(writer, 0, "RpcFire");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcFire called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcFire);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write(to);
+    base.SendRPCInternal(networkWriter, 0, "RpcFire");
   }
   protected static void InvokeRpcRpcRespawn(NetworkBehaviour obj, NetworkReader reader)
   {
-    if (!NetworkClient.active) { Debug.LogError("RPC RpcRespawn called on server."); return; }
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("RPC RpcRespawn called on server.");
+      return;
+    }
     ((PlayerControl)obj).RpcRespawn();
   }
   public void CallRpcRespawn()
   {
-    if (!NetworkServer.active) { Debug.LogError("RPC Function RpcRespawn called on client."); return; }
-    NetworkWriter writer = new NetworkWriter();
-    writer.Write((short)0);
-    writer.Write((short)2);
-    writer.WritePackedUInt32((uint)kRpcRpcRespawn);
-    writer.Write(GetComponent<NetworkIdentity>().netId);
-    SendRPCInternal(writer, 0, "RpcRespawn");
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("RPC Function RpcRespawn called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)PlayerControl.kRpcRpcRespawn);
+    networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+    base.SendRPCInternal(networkWriter, 0, "RpcRespawn");
   }
 
   static PlayerControl()
   {
-    kCmdCmdSetAim = -1626474290;
-    RegisterCommandDelegate(typeof(PlayerControl), kCmdCmdSetAim, new CmdDelegate(InvokeCmdCmdSetAim));
-    kCmdCmdShoot = -1425542542;
-    RegisterCommandDelegate(typeof(PlayerControl), kCmdCmdShoot, new CmdDelegate(InvokeCmdCmdShoot));
-    kCmdCmdReload = 1203733106;
-    RegisterCommandDelegate(typeof(PlayerControl), kCmdCmdReload, new CmdDelegate(InvokeCmdCmdReload));
-    kCmdCmdSwitchWeapon = -2069338452;
-    RegisterCommandDelegate(typeof(PlayerControl), kCmdCmdSwitchWeapon, new CmdDelegate(InvokeCmdCmdSwitchWeapon));
-    kCmdCmdAddWeapon = 1838471542;
-    RegisterCommandDelegate(typeof(PlayerControl), kCmdCmdAddWeapon, new CmdDelegate(InvokeCmdCmdAddWeapon));
-    kCmdCmdRespawn = -1954830006;
-    RegisterCommandDelegate(typeof(PlayerControl), kCmdCmdRespawn, new CmdDelegate(InvokeCmdCmdRespawn));
-    kRpcRpcSetPosition = -1062286494;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcSetPosition, new CmdDelegate(InvokeRpcRpcSetPosition));
-    kRpcRpcSetupPlayer = 1716590428;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcSetupPlayer, new CmdDelegate(InvokeRpcRpcSetupPlayer));
-    kRpcRpcSetupBot = -1355906592;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcSetupBot, new CmdDelegate(InvokeRpcRpcSetupBot));
-    kRpcRpcAddWeapon = -1540929978;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcAddWeapon, new CmdDelegate(InvokeRpcRpcAddWeapon));
-    kRpcRpcThrowWeapon = 1271390532;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcThrowWeapon, new CmdDelegate(InvokeRpcRpcThrowWeapon));
-    kRpcRpcTakeDamage = -2105427562;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcTakeDamage, new CmdDelegate(InvokeRpcRpcTakeDamage));
-    kRpcRpcFire = 823576950;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcFire, new CmdDelegate(InvokeRpcRpcFire));
-    kRpcRpcRespawn = -1296817134;
-    RegisterRpcDelegate(typeof(PlayerControl), kRpcRpcRespawn, new CmdDelegate(InvokeRpcRpcRespawn));
+    PlayerControl.kCmdCmdSetAim = -1626474290;
+    NetworkBehaviour.RegisterCommandDelegate(typeof(PlayerControl), PlayerControl.kCmdCmdSetAim, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeCmdCmdSetAim));
+    PlayerControl.kCmdCmdShoot = -1425542542;
+    NetworkBehaviour.RegisterCommandDelegate(typeof(PlayerControl), PlayerControl.kCmdCmdShoot, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeCmdCmdShoot));
+    PlayerControl.kCmdCmdReload = 1203733106;
+    NetworkBehaviour.RegisterCommandDelegate(typeof(PlayerControl), PlayerControl.kCmdCmdReload, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeCmdCmdReload));
+    PlayerControl.kCmdCmdSwitchWeapon = -2069338452;
+    NetworkBehaviour.RegisterCommandDelegate(typeof(PlayerControl), PlayerControl.kCmdCmdSwitchWeapon, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeCmdCmdSwitchWeapon));
+    PlayerControl.kCmdCmdAddWeapon = 1838471542;
+    NetworkBehaviour.RegisterCommandDelegate(typeof(PlayerControl), PlayerControl.kCmdCmdAddWeapon, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeCmdCmdAddWeapon));
+    PlayerControl.kCmdCmdRespawn = -1954830006;
+    NetworkBehaviour.RegisterCommandDelegate(typeof(PlayerControl), PlayerControl.kCmdCmdRespawn, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeCmdCmdRespawn));
+    PlayerControl.kRpcRpcSetPosition = -1062286494;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcSetPosition, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcSetPosition));
+    PlayerControl.kRpcRpcSetupPlayer = 1716590428;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcSetupPlayer, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcSetupPlayer));
+    PlayerControl.kRpcRpcSetupBot = -1355906592;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcSetupBot, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcSetupBot));
+    PlayerControl.kRpcRpcAddWeapon = -1540929978;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcAddWeapon, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcAddWeapon));
+    PlayerControl.kRpcRpcThrowWeapon = 1271390532;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcThrowWeapon, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcThrowWeapon));
+    PlayerControl.kRpcRpcTakeDamage = -2105427562;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcTakeDamage, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcTakeDamage));
+    PlayerControl.kRpcRpcFire = 823576950;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcFire, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcFire));
+    PlayerControl.kRpcRpcRespawn = -1296817134;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(PlayerControl), PlayerControl.kRpcRpcRespawn, new NetworkBehaviour.CmdDelegate(PlayerControl.InvokeRpcRpcRespawn));
     NetworkCRC.RegisterBehaviour("PlayerControl", 0);
+  }
+
+  public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+  {
+    if (forceAll)
+    {
+      writer.WritePackedUInt32((uint)this.cur_wpn);
+      writer.Write(this.aim);
+      return true;
+    }
+    bool flag = false;
+    if ((base.syncVarDirtyBits & 1u) != 0u)
+    {
+      if (!flag)
+      {
+        writer.WritePackedUInt32(base.syncVarDirtyBits);
+        flag = true;
+      }
+      writer.WritePackedUInt32((uint)this.cur_wpn);
+    }
+    if ((base.syncVarDirtyBits & 2u) != 0u)
+    {
+      if (!flag)
+      {
+        writer.WritePackedUInt32(base.syncVarDirtyBits);
+        flag = true;
+      }
+      writer.Write(this.aim);
+    }
+    if (!flag)
+    {
+      writer.WritePackedUInt32(base.syncVarDirtyBits);
+    }
+    return flag;
+  }
+  public override void OnDeserialize(NetworkReader reader, bool initialState)
+  {
+    if (initialState)
+    {
+      this.cur_wpn = (int)reader.ReadPackedUInt32();
+      this.aim = reader.ReadVector3();
+      return;
+    }
+    int num = (int)reader.ReadPackedUInt32();
+    if ((num & 1) != 0)
+    {
+      this.cur_wpn = (int)reader.ReadPackedUInt32();
+    }
+    if ((num & 2) != 0)
+    {
+      this.aim = reader.ReadVector3();
+    }
   }
 }

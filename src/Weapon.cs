@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using System.Runtime.InteropServices;
 
 public class Weapon : ItemObject
 {
@@ -9,11 +10,13 @@ public class Weapon : ItemObject
     public RaycastHit aim;
     public LayerMask aim_mask;
     public int ammos;
+    [SyncVar]
     public int magazines;
     public int def_magazines;
     public GameObject projectile;
     public float interval;
 
+    [SyncVar]
     int ammo;
     float next_shot;
 
@@ -21,8 +24,14 @@ public class Weapon : ItemObject
 
     void Awake()
     {
-        ammo = ammos;
-        magazines = def_magazines;
+        Refill();
+    }
+
+    // Full again: on creation and when the holder respawns.
+    public void Refill()
+    {
+        Networkammo = ammos;
+        Networkmagazines = def_magazines;
     }
 
     // ItemObject's Update keeps the pickup registration, so the aim is taken here.
@@ -46,7 +55,7 @@ public class Weapon : ItemObject
 
     public void Shoot()
     {
-        ammo--;
+        Networkammo = ammo - 1;
         next_shot = Time.time + interval;
     }
 
@@ -54,15 +63,42 @@ public class Weapon : ItemObject
     {
         if (magazines > 0 && ammo < ammos)
         {
-            magazines--;
-            ammo = ammos;
+            Networkmagazines = magazines - 1;
+            Networkammo = ammos;
         }
     }
 
     [Command]
     public void CmdAddMagazine()
     {
-        magazines++;
+        Networkmagazines = magazines + 1;
+    }
+
+    void UNetVersion() { }
+
+    public int Networkammo
+    {
+        get
+        {
+            return this.ammo;
+        }
+        [param: In]
+        set
+        {
+            base.SetSyncVar<int>(value, ref this.ammo, 1u);
+        }
+    }
+    public int Networkmagazines
+    {
+        get
+        {
+            return this.magazines;
+        }
+        [param: In]
+        set
+        {
+            base.SetSyncVar<int>(value, ref this.magazines, 2u);
+        }
     }
 
     protected static void InvokeCmdCmdAddMagazine(NetworkBehaviour obj, NetworkReader reader)
@@ -99,5 +135,71 @@ public class Weapon : ItemObject
         Weapon.kCmdCmdAddMagazine = 1417462214;
         NetworkBehaviour.RegisterCommandDelegate(typeof(Weapon), Weapon.kCmdCmdAddMagazine, new NetworkBehaviour.CmdDelegate(Weapon.InvokeCmdCmdAddMagazine));
         NetworkCRC.RegisterBehaviour("Weapon", 0);
+    }
+
+    /// <summary>
+    /// The initial state also names the player holding the weapon, so a client that joins later
+    /// puts it in that hand.
+    /// </summary>
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        if (forceAll)
+        {
+            writer.WritePackedUInt32((uint)this.ammo);
+            writer.WritePackedUInt32((uint)this.magazines);
+            PlayerControl holder = transform.root.GetComponent<PlayerControl>();
+            writer.Write(holder != null ? holder.netId : new NetworkInstanceId());
+            return true;
+        }
+        bool flag = false;
+        if ((base.syncVarDirtyBits & 1u) != 0u)
+        {
+            if (!flag)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                flag = true;
+            }
+            writer.WritePackedUInt32((uint)this.ammo);
+        }
+        if ((base.syncVarDirtyBits & 2u) != 0u)
+        {
+            if (!flag)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                flag = true;
+            }
+            writer.WritePackedUInt32((uint)this.magazines);
+        }
+        if (!flag)
+        {
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+        }
+        return flag;
+    }
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        if (initialState)
+        {
+            this.ammo = (int)reader.ReadPackedUInt32();
+            this.magazines = (int)reader.ReadPackedUInt32();
+            GameObject holder = ClientScene.FindLocalObject(reader.ReadNetworkId());
+            if (holder != null)
+            {
+                PlayerControl pctrl = holder.GetComponent<PlayerControl>();
+                int cur = pctrl.cur_wpn;
+                pctrl.RpcAddWeapon(base.netId);
+                pctrl.cur_wpn = cur;
+            }
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 1) != 0)
+        {
+            this.ammo = (int)reader.ReadPackedUInt32();
+        }
+        if ((num & 2) != 0)
+        {
+            this.magazines = (int)reader.ReadPackedUInt32();
+        }
     }
 }

@@ -148,7 +148,8 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    // No clips: parameters and IK goals are kept, root motion is zero. The current state is set with SetState.
+    // No clips: parameters and IK goals are kept; root motion is the controller's speed for the Forward and
+    // Strafe parameters, in the body's axes. The current state is set with SetState.
     public class Animator : Behaviour
     {
         Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -159,8 +160,9 @@ namespace UnityEngine
         public bool ikPass = true;
         public int stateHash;
         public List<StateMachineBehaviour> stateBehaviours = new List<StateMachineBehaviour>();
+        public float forwardSpeed, strafeSpeed;
 
-        public Vector3 deltaPosition => Vector3.zero;
+        public Vector3 deltaPosition { get; private set; }
         public Quaternion deltaRotation => Quaternion.identity;
         public float leftFeetBottomHeight => 0;
         public float rightFeetBottomHeight => 0;
@@ -189,12 +191,16 @@ namespace UnityEngine
         }
         internal void Step()
         {
+            deltaPosition = transform.rotation * new Vector3(GetFloat("Strafe") * strafeSpeed, 0, GetFloat("Forward") * forwardSpeed) * Time.deltaTime;
+            bool moved = false;
             foreach (var mb in GetComponents<MonoBehaviour>())
                 if (mb.started && mb.enabled && !mb.destroyed)
                 {
+                    moved |= Engine.Method(mb.GetType(), "OnAnimatorMove", false) != null;
                     Engine.Message(mb, "OnAnimatorMove");
                     if (ikPass) Engine.Message(mb, "OnAnimatorIK", 0);
                 }
+            if (!moved) transform.position += deltaPosition;
             foreach (var b in stateBehaviours.ToArray())
                 try { b.OnStateUpdate(this, Info, 0); } catch (Exception e) { Debug.LogException(e); }
         }

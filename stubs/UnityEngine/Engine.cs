@@ -28,6 +28,8 @@ namespace UnityEngine
         static int defer, prefabDepth;
         internal static string sceneName = "";
         internal static int sceneIndex = -1;
+        internal static bool buildingScene;
+        internal static uint sceneObjects;
 
         public static void RegisterScene(string name, int buildIndex, Action build) => scenes[name] = (buildIndex, build);
         public static IDisposable Prefabs() { prefabDepth++; return new Scope(); }
@@ -255,8 +257,9 @@ namespace UnityEngine
         {
             if (!scenes.TryGetValue(name, out var s)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
             foreach (var go in live.ToArray()) if (!go.destroyed && go.tr.parentT is null && !go.keep) DestroyNow(go);
-            sceneName = name; sceneIndex = s.index;
+            sceneName = name; sceneIndex = s.index; sceneObjects = 0; buildingScene = true;
             try { Build(s.build); } catch (Exception e) { Debug.LogException(e); }
+            buildingScene = false;
             foreach (var mb in Behaviours(true)) if (!mb.destroyed) Message(mb, "OnLevelWasLoaded", s.index);
         }
 

@@ -24,7 +24,11 @@ public abstract class Play : GameTest
     // Bots stand still: no AI, no walking.
     protected static void Calm()
     {
-        foreach (PlayerAI a in Object.FindObjectsOfType<PlayerAI>()) a.enabled = false;
+        foreach (PlayerAI a in Object.FindObjectsOfType<PlayerAI>())
+        {
+            a.enabled = false;
+            a.GetComponent<PlayerControl>().SetMovement(0, 0, false);
+        }
         foreach (NavMeshAgent a in Object.FindObjectsOfType<NavMeshAgent>()) a.enabled = false;
     }
 
@@ -268,7 +272,7 @@ public class BattleTests : Play
         Assert.Equal("Bot 0\n", TextOf("Team2Names"));
         Assert.Equal("Team 2:           2", TextOf("Team2Total"));
         Assert.Equal(0.03f, Time.timeScale);
-        Assert.All(All, p => Assert.False(p.GetComponent<PlayerInput>().enabled || p.GetComponent<PlayerAI>().enabled));
+        Assert.All(All, p => Assert.False(p.GetComponent<PlayerInput>().enabled || p.GetComponent<PlayerAI>()?.enabled == true));
         Assert.False(Me.GetComponent<PlayeUI>().enabled);
         Do("click HideResultButton");
         Assert.Null(GameObject.Find("ResultPanel"));

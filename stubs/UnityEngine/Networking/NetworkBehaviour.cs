@@ -1,4 +1,4 @@
-// Stand-in for Unity's networking (UNET): NetworkBehaviour (sync vars, commands, RPCs) and NetworkIdentity.
+// Stand-in for Unity's networking (UNET): NetworkBehaviour (sync vars, commands, RPCs), NetworkIdentity and NetworkTransform.
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +21,7 @@ public class NetworkBehaviour : MonoBehaviour
     public bool hasAuthority { get { var v = view; return v != null && v.hasAuthority; } }
     public NetworkInstanceId netId { get { var v = view; return v != null ? v.netId : default; } }
 
-    protected uint syncVarDirtyBits => m_DirtyBits;
+    protected internal uint syncVarDirtyBits => m_DirtyBits;
     protected bool syncVarHookGuard { get => m_HookGuard; set => m_HookGuard = value; }
     public void SetDirtyBit(uint dirtyBit) => m_DirtyBits |= dirtyBit;
     public void ClearAllDirtyBits() => m_DirtyBits = 0;
@@ -42,25 +42,29 @@ public class NetworkBehaviour : MonoBehaviour
     protected void SendCommandInternal(NetworkWriter writer, int channelId, string cmdName)
     {
         if (!isLocalPlayer && !hasAuthority) { Debug.LogWarning("Trying to send command for object without authority."); return; }
-        if (NetworkServer.active) Dispatch(false, writer.ToArray());
+        ClientScene.readyConnection?.Send(Msg.Command, writer.ToArray());
     }
 
-    // Same header with type 2; delivered at the network step to the clients holding the object:
-    // in this process the host's local client, which shares the server's objects.
+    // Same header with type 2; delivered at the network step to the host's local client, which
+    // shares the server's objects, and to every ready remote client, after the state they lack.
     protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
     {
         if (!isServer) { Debug.LogWarning("ClientRpc call on un-spawned object " + rpcName); return; }
+        NetworkServer.Update();
         NetworkServer.localClient?.Post(Msg.Rpc, writer.ToArray());
+        NetworkServer.SendToReady(Msg.Rpc, writer.ToArray());
     }
 
-    internal static void Dispatch(bool rpc, byte[] message)
+    // A command (from: the connection it came from) runs only for an object that connection owns.
+    internal static void Dispatch(bool rpc, byte[] message, NetworkConnection from = null)
     {
         var reader = new NetworkReader(message);
         reader.ReadInt16();
         reader.ReadInt16();
         int hash = (int)reader.ReadPackedUInt32();
-        var id = NetworkServer.Find(reader.ReadNetworkId());
+        var id = rpc ? ClientScene.Find(reader.ReadNetworkId()) : NetworkServer.Find(reader.ReadNetworkId());
         if (id == null || !(rpc ? s_Rpcs : s_Cmds).TryGetValue(hash, out var entry)) return;
+        if (!rpc && id.clientAuthorityOwner != from) { Debug.LogWarning("Command for object without authority [netId=" + id.netId + "]"); return; }
         foreach (var b in id.GetComponents<NetworkBehaviour>())
             if (entry.cls.IsInstanceOfType(b)) { entry.fn(b, reader); return; }
     }
@@ -69,6 +73,8 @@ public class NetworkBehaviour : MonoBehaviour
 public sealed class NetworkIdentity : MonoBehaviour
 {
     bool m_IsServer;
+    [SerializeField] internal string assetId; // the registered prefab's name, copied to its instances
+    internal uint sceneId; // place among the networked objects of the scene that built it
     public NetworkInstanceId netId { get; internal set; }
     public bool isServer { get => m_IsServer && NetworkServer.active; internal set => m_IsServer = value; }
     public bool isClient => isServer && NetworkServer.localClientActive;
@@ -85,8 +91,54 @@ public sealed class NetworkIdentity : MonoBehaviour
         }
         clientAuthorityOwner = conn;
         hasAuthority = conn == NetworkServer.localConnection;
+        NetworkServer.SendOwner(this, conn, -1);
         return true;
     }
 
+    public bool RemoveClientAuthority(NetworkConnection conn)
+    {
+        if (!isServer || conn == null || clientAuthorityOwner != conn)
+        {
+            Debug.LogError("RemoveClientAuthority for " + gameObject + ": not spawned or not owned by that connection");
+            return false;
+        }
+        clientAuthorityOwner = null;
+        hasAuthority = false;
+        NetworkServer.SendOwner(this, conn, -1);
+        return true;
+    }
+
+    // The connection whose own player this is.
+    internal NetworkConnection playerConnection => clientAuthorityOwner != null && clientAuthorityOwner.playerControllers.Exists(p => p.gameObject == gameObject) ? clientAuthorityOwner : null;
+
+    void Awake()
+    {
+        if (Engine.buildingScene) sceneId = ++Engine.sceneObjects;
+    }
+
     void OnDestroy() => NetworkServer.Unregister(this);
+}
+
+// Local position and rotation go, each frame, from the side with authority (the owning client for
+// its own player, else the server) to the others.
+public class NetworkTransform : NetworkBehaviour
+{
+    void Update()
+    {
+        var w = new NetworkWriter();
+        w.Write(netId);
+        w.Write(transform.localPosition);
+        w.Write(transform.localEulerAngles);
+        if (isServer) NetworkServer.SendToReady(Msg.Transform, w.ToArray(), GetComponent<NetworkIdentity>().playerConnection);
+        else if (isLocalPlayer) ClientScene.readyConnection?.Send(Msg.Transform, w.ToArray());
+    }
+
+    // from: the remote connection that sent it to the server; null on a client.
+    internal static void Receive(NetworkReader reader, NetworkConnection from)
+    {
+        var id = from == null ? ClientScene.Find(reader.ReadNetworkId()) : NetworkServer.Find(reader.ReadNetworkId());
+        if (id == null || (from == null ? id.isLocalPlayer : id.playerConnection != from)) return;
+        id.transform.localPosition = reader.ReadVector3();
+        id.transform.localEulerAngles = reader.ReadVector3();
+    }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's networking (UNET): NetworkManager and Utility.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 
@@ -12,6 +13,7 @@ public class NetworkManager : MonoBehaviour
     public int networkPort = 7777;
     public int maxConnections = 4;
     public GameObject playerPrefab;
+    public List<GameObject> spawnPrefabs = new();
     public NetworkMatch matchMaker;
     public MatchInfo matchInfo;
     public NetworkClient client { get; private set; }
@@ -20,6 +22,7 @@ public class NetworkManager : MonoBehaviour
     {
         matchInfo = info;
         singleton = this;
+        foreach (var p in spawnPrefabs.Append(playerPrefab)) if (p != null) ClientScene.RegisterPrefab(p);
         DontDestroyOnLoad(gameObject);
         if (client != null) StopClient();
     }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine.Networking.NetworkSystem;
@@ -97,6 +98,8 @@ public sealed class NetworkServer
             manager.OnServerAddPlayer(conn, m.playerControllerId, new NetworkReader(m.msgData));
         }
         else if (msgType == Msg.Ready) manager.OnServerReady(conn);
+        else if (msgType == Msg.Command) NetworkBehaviour.Dispatch(false, data, conn);
+        else if (msgType == Msg.Transform) NetworkTransform.Receive(reader, conn);
         else if (s_Handlers.TryGetValue(msgType, out var h)) h(new NetworkMessage { msgType = msgType, conn = conn, reader = reader });
         else Debug.LogError("Unknown message ID " + msgType + " connId:" + conn.connectionId);
     }
@@ -110,6 +113,57 @@ public sealed class NetworkServer
         var w = new NetworkWriter();
         msg.Serialize(w);
         return conn.Send(msgType, w.ToArray());
+    }
+
+    internal static void SendToReady(short msgType, byte[] data, NetworkConnection except = null)
+    {
+        foreach (var c in s_Conns.ToArray())
+            if (c != localConnection && c != except && c.isReady) c.Send(msgType, data);
+    }
+
+    // Each frame, and before an RPC: the dirty state of every object goes to the remote clients.
+    internal static void Update()
+    {
+        if (!active) return;
+        foreach (var id in s_Objects.Values.ToArray())
+        {
+            if (id == null) continue;
+            var bs = id.GetComponents<NetworkBehaviour>();
+            for (int i = 0; i < bs.Length; i++)
+            {
+                if (bs[i].syncVarDirtyBits == 0) continue;
+                var w = new NetworkWriter();
+                w.Write(id.netId);
+                w.WritePackedUInt32((uint)i);
+                bs[i].OnSerialize(w, false);
+                bs[i].ClearAllDirtyBits();
+                SendToReady(Msg.UpdateVars, w.ToArray());
+            }
+        }
+    }
+
+    // Prefab (or scene place), netId, pose, then each NetworkBehaviour's initial state.
+    static byte[] SpawnData(NetworkIdentity id)
+    {
+        var w = new NetworkWriter();
+        w.Write(id.netId);
+        w.Write(id.assetId);
+        w.WritePackedUInt32(id.sceneId);
+        w.Write(id.transform.position);
+        w.Write(id.transform.eulerAngles);
+        foreach (var b in id.GetComponents<NetworkBehaviour>()) b.OnSerialize(w, true);
+        return w.ToArray();
+    }
+
+    // Authority (and, for playerControllerId >= 0, the local player) for a remote connection.
+    internal static void SendOwner(NetworkIdentity id, NetworkConnection conn, short playerControllerId)
+    {
+        if (conn == localConnection) return;
+        var w = new NetworkWriter();
+        w.Write(id.netId);
+        w.Write(id.clientAuthorityOwner == conn);
+        w.Write(playerControllerId);
+        conn.Send(Msg.Owner, w.ToArray());
     }
 
     internal static NetworkIdentity Find(NetworkInstanceId netId) => s_Objects.TryGetValue(netId.Value, out var id) && id != null ? id : null;
@@ -133,6 +187,7 @@ public sealed class NetworkServer
         id.netId = new NetworkInstanceId(s_NextId++);
         id.isServer = true;
         s_Objects[id.netId.Value] = id;
+        SendToReady(Msg.Spawn, SpawnData(id));
     }
 
     public static bool SpawnObjects()
@@ -147,7 +202,13 @@ public sealed class NetworkServer
     {
         if (obj == null) return;
         var id = obj.GetComponent<NetworkIdentity>();
-        if (id != null) Unregister(id);
+        if (id != null)
+        {
+            var w = new NetworkWriter();
+            w.Write(id.netId);
+            SendToReady(Msg.Destroy, w.ToArray());
+            Unregister(id);
+        }
         Object.Destroy(obj);
     }
 
@@ -161,11 +222,20 @@ public sealed class NetworkServer
         pcs[playerControllerId] = new PlayerController { playerControllerId = playerControllerId, unetView = id, gameObject = player };
         id.clientAuthorityOwner = conn;
         id.isLocalPlayer = id.hasAuthority = conn == localConnection;
+        if (conn == localConnection) ClientScene.localPlayers[playerControllerId] = player;
         Spawn(player);
+        SendOwner(id, conn, playerControllerId);
         return true;
     }
 
-    public static void SetClientReady(NetworkConnection conn) => conn.isReady = true;
+    // A remote client that becomes ready gets every object: those not held in a hand first.
+    public static void SetClientReady(NetworkConnection conn)
+    {
+        conn.isReady = true;
+        if (conn == localConnection) return;
+        foreach (var id in s_Objects.Values.Where(i => i != null).OrderBy(i => i.transform.parent != null).ThenBy(i => i.netId.Value).ToList())
+            conn.Send(Msg.Spawn, SpawnData(id));
+    }
 
     public static void DestroyPlayersForConnection(NetworkConnection conn)
     {
@@ -231,6 +301,8 @@ public class NetworkClient
             m_Manager.OnClientDisconnect(connection);
         }
         else if (msgType == Msg.Rpc) NetworkBehaviour.Dispatch(true, data);
+        else if (msgType == Msg.Transform) NetworkTransform.Receive(new NetworkReader(data), null);
+        else if (ClientScene.Handle(msgType, new NetworkReader(data))) { }
         else if (m_Handlers.TryGetValue(msgType, out var h)) h(new NetworkMessage { msgType = msgType, conn = connection, reader = new NetworkReader(data) });
         else Debug.LogError("Unknown message ID " + msgType + " connId:" + connection.connectionId);
     }
@@ -249,10 +321,12 @@ public class NetworkClient
 public class ClientScene
 {
     static readonly HashSet<GameObject> s_Prefabs = new();
+    static readonly Dictionary<uint, NetworkIdentity> s_Objects = new();
+    internal static readonly Dictionary<short, GameObject> localPlayers = new();
     public static bool ready { get; private set; }
     public static NetworkConnection readyConnection { get; private set; }
 
-    internal static void Reset() { ready = false; readyConnection = null; }
+    internal static void Reset() { ready = false; readyConnection = null; s_Objects.Clear(); localPlayers.Clear(); }
     internal static void Clear() { Reset(); s_Prefabs.Clear(); }
 
     public static bool Ready(NetworkConnection conn)
@@ -269,6 +343,7 @@ public class ClientScene
     {
         if (readyConn != null) { ready = true; readyConnection = readyConn; }
         if (readyConnection == null) { Debug.LogError("Must call AddPlayer() with a connection the first time to become ready."); return false; }
+        if (localPlayers.TryGetValue(playerControllerId, out var p) && p != null) { Debug.LogError("AddPlayer: playerControllerId of " + playerControllerId + " already in use."); return false; }
         var extra = new NetworkWriter();
         extraMessage?.Serialize(extra);
         var w = new NetworkWriter();
@@ -276,11 +351,65 @@ public class ClientScene
         return readyConnection.Send(Msg.AddPlayer, w.ToArray());
     }
 
-    public static GameObject FindLocalObject(NetworkInstanceId netId) => NetworkServer.FindLocalObject(netId);
+    // In host mode the client shares the server's objects.
+    internal static NetworkIdentity Find(NetworkInstanceId netId)
+    {
+        if (NetworkServer.active) return NetworkServer.Find(netId);
+        return s_Objects.TryGetValue(netId.Value, out var id) && id != null ? id : null;
+    }
+
+    public static GameObject FindLocalObject(NetworkInstanceId netId)
+    {
+        var id = Find(netId);
+        return id != null ? id.gameObject : null;
+    }
 
     public static void RegisterPrefab(GameObject prefab)
     {
         if (prefab == null || prefab.GetComponent<NetworkIdentity>() == null) Debug.LogError("Could not register '" + prefab + "': no NetworkIdentity");
-        else s_Prefabs.Add(prefab);
+        else { s_Prefabs.Add(prefab); prefab.GetComponent<NetworkIdentity>().assetId = prefab.name; }
+    }
+
+    // What the server replicates to a remote client; false for other messages.
+    internal static bool Handle(short msgType, NetworkReader r)
+    {
+        if (msgType == Msg.Spawn) { Spawn(r); return true; }
+        if (msgType != Msg.Destroy && msgType != Msg.Owner && msgType != Msg.UpdateVars) return false;
+        var id = Find(r.ReadNetworkId());
+        if (id == null) return true;
+        if (msgType == Msg.Destroy) Object.Destroy(id.gameObject);
+        else if (msgType == Msg.UpdateVars) id.GetComponents<NetworkBehaviour>()[r.ReadPackedUInt32()].OnDeserialize(r, false);
+        else
+        {
+            id.hasAuthority = r.ReadBoolean();
+            short playerControllerId = r.ReadInt16();
+            if (playerControllerId < 0) return true;
+            id.isLocalPlayer = true;
+            localPlayers[playerControllerId] = id.gameObject;
+        }
+        return true;
+    }
+
+    // A registered prefab's instance, or the object at the same place of this client's scene.
+    static void Spawn(NetworkReader r)
+    {
+        var netId = r.ReadNetworkId();
+        string assetId = r.ReadString();
+        uint sceneId = r.ReadPackedUInt32();
+        Vector3 pos = r.ReadVector3();
+        Quaternion rot = Quaternion.Euler(r.ReadVector3());
+        NetworkIdentity id = null;
+        if (sceneId != 0) id = Object.FindObjectsOfType<NetworkIdentity>().FirstOrDefault(i => i.sceneId == sceneId);
+        else
+        {
+            var prefab = s_Prefabs.FirstOrDefault(p => p.name == assetId);
+            if (prefab != null) id = ((GameObject)Object.Instantiate(prefab, pos, rot)).GetComponent<NetworkIdentity>();
+        }
+        if (id == null) { Debug.LogError("Failed to spawn " + netId + ": no registered prefab '" + assetId + "' nor scene object " + sceneId); return; }
+        id.netId = netId;
+        id.transform.position = pos;
+        id.transform.rotation = rot;
+        s_Objects[netId.Value] = id;
+        foreach (var b in id.GetComponents<NetworkBehaviour>()) b.OnDeserialize(r, true);
     }
 }

@@ -10,7 +10,11 @@ using System.Threading;
 namespace UnityEngine.Networking;
 
 // UNET's internal message types.
-internal static class Msg { public const short Rpc = 2, Connect = 32, Disconnect = 33, Ready = 35, AddPlayer = 37; }
+internal static class Msg
+{
+    public const short Destroy = 1, Rpc = 2, Spawn = 3, Owner = 4, Command = 5, Transform = 6, UpdateVars = 8;
+    public const short Connect = 32, Disconnect = 33, Ready = 35, AddPlayer = 37;
+}
 
 // Everything a peer receives (local queue, sockets, matchmaker replies) runs here, on the main
 // thread, at Engine.NetworkStep.
@@ -32,6 +36,7 @@ internal static class NetHub
             try { a(); }
             catch (Exception e) { Debug.LogException(e); }
         }
+        NetworkServer.Update();
     }
 
     static void Reset()
