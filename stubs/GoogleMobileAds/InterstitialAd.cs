@@ -16,7 +16,7 @@ namespace GoogleMobileAds.Api
             if (loaded)
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
             else
-                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad unit id" });
+                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs());
         }
 
         public bool IsLoaded() { return loaded; }

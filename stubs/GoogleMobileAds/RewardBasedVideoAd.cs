@@ -9,12 +9,12 @@ namespace GoogleMobileAds.Api
         static RewardBasedVideoAd instance = new RewardBasedVideoAd();
         public static RewardBasedVideoAd Instance { get { return instance; } }
 
-        // Stand-in only: the reward the next shown video gives (none set: null type, amount 0).
-        public static Reward NextReward = new Reward();
+        // Stand-in only: the reward the next shown video gives (null unless a test sets one: no reward).
+        public static Reward NextReward;
 
         static RewardBasedVideoAd()
         {
-            Engine.Resetting += () => { instance = new RewardBasedVideoAd(); NextReward = new Reward(); };
+            Engine.Resetting += () => { instance = new RewardBasedVideoAd(); NextReward = null; };
         }
 
         public event EventHandler<EventArgs> OnAdStarted;
@@ -25,7 +25,8 @@ namespace GoogleMobileAds.Api
         protected override void Playing()
         {
             OnAdStarted?.Invoke(this, EventArgs.Empty);
-            OnAdRewarded?.Invoke(this, NextReward);
+            if (NextReward != null)
+                OnAdRewarded?.Invoke(this, NextReward);
         }
     }
 }

@@ -29,28 +29,18 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1 }
 
     public sealed class Rigidbody : Component
     {
         public bool isKinematic, freezeRotation;
-        public float mass = 1;
-        public Vector3 velocity;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            if (mode == ForceMode.Force || mode == ForceMode.Impulse) force /= mass;
-            if (mode == ForceMode.Force || mode == ForceMode.Acceleration) force *= Time.deltaTime;
-            velocity += force;
-        }
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
     }
 
     public class Physics
     {
         public const int DefaultRaycastLayers = -5;
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Cast(ray.origin, ray.direction, maxDistance, layerMask, out hitInfo);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Cast(origin, direction, maxDistance, layerMask, out hitInfo);
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) => Cast(start, end - start, (end - start).magnitude, layerMask, out hitInfo);
 
         static bool Cast(Vector3 o, Vector3 d, float max, int mask, out RaycastHit hit)
@@ -105,7 +95,6 @@ namespace UnityEngine
         Dictionary<string, float> floats = new Dictionary<string, float>();
         public Material() { }
         public Material(Material source) { objName = source.objName; colors = new Dictionary<string, Color>(source.colors); floats = new Dictionary<string, float>(source.floats); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string propertyName, Color color) => colors[propertyName] = color;
         public Color GetColor(string propertyName) => colors.TryGetValue(propertyName, out var c) ? c : Color.white;
         public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
@@ -138,12 +127,11 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        public int fullPathHash, shortNameHash;
+        public int shortNameHash;
     }
 
     public abstract class StateMachineBehaviour
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
@@ -179,13 +167,12 @@ namespace UnityEngine
             foreach (var c in t.children) { if (c.go.objName == n) return c; var r = Find(c, n); if (!(r is null)) return r; }
             return null;
         }
-        AnimatorStateInfo Info => new AnimatorStateInfo { fullPathHash = stateHash, shortNameHash = stateHash };
+        AnimatorStateInfo Info => new AnimatorStateInfo { shortNameHash = stateHash };
         public void SetState(int hash, params StateMachineBehaviour[] behaviours)
         {
             foreach (var b in stateBehaviours.ToArray()) b.OnStateExit(this, Info, 0);
             stateHash = hash;
             stateBehaviours = new List<StateMachineBehaviour>(behaviours);
-            foreach (var b in behaviours) b.OnStateEnter(this, Info, 0);
         }
         internal void Step()
         {
@@ -204,7 +191,6 @@ namespace UnityEngine
     public sealed class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f, stoppingDistance;
-        public bool updateRotation = true;
         [NonSerialized] bool hasPath;
         [NonSerialized] Vector3 dest;
         public Vector3 velocity { get; set; }
@@ -218,7 +204,7 @@ namespace UnityEngine
             Vector3 dir = to / dist;
             desiredVelocity = velocity = dir * speed;
             transform.position = p + dir * Math.Min(speed * Time.deltaTime, dist);
-            if (updateRotation) transform.rotation = Quaternion.LookRotation(dir);
+            transform.rotation = Quaternion.LookRotation(dir);
         }
     }
 

@@ -445,7 +445,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => D[key] = value;
         public static void SetFloat(string key, float value) => D[key] = value;
         public static void SetString(string key, string value) => D[key] = value ?? "";
-        public static void DeleteAll() => D.Clear();
     }
 }
 
@@ -454,13 +453,12 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
         public GameObject[] GetRootGameObjects() => Engine.live.Where(g => !g.destroyed && g.tr.parentT is null && !g.keep).ToArray();
     }
 
     public class SceneManager
     {
-        public static Scene GetActiveScene() => new Scene { name = Engine.sceneName, buildIndex = Engine.sceneIndex };
+        public static Scene GetActiveScene() => new Scene { name = Engine.sceneName };
         public static void LoadScene(string sceneName) => Engine.RequestLoad(sceneName);
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(Engine.SceneName(sceneBuildIndex));
         public static AsyncOperation LoadSceneAsync(string sceneName) => Engine.RequestLoadAsync(sceneName);

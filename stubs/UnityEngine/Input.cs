@@ -9,7 +9,7 @@ namespace UnityEngine
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
     }
 
-    // Fed between frames (SetKey, PressKey, SetAxis, SetButton, SetPointer); what was fed applies at the next frame's start.
+    // Fed between frames (PressKey, SetAxis, SetButton, SetPointer); what was fed applies at the next frame's start.
     public sealed class Input
     {
         static HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), pendHeld = new HashSet<string>(), latch = new HashSet<string>();
@@ -18,14 +18,11 @@ namespace UnityEngine
         public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 mousePosition { get; private set; }
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0;
-        public static bool GetKey(KeyCode key) => held.Contains("k" + key);
         public static bool GetKeyDown(KeyCode key) => down.Contains("k" + key);
         public static bool GetButton(string buttonName) => held.Contains("b" + buttonName);
         public static bool GetButtonDown(string buttonName) => down.Contains("b" + buttonName);
-        public static bool GetMouseButton(int button) => held.Contains("m" + button);
         public static bool GetMouseButtonDown(int button) => down.Contains("m" + button);
 
-        public static void SetKey(KeyCode k, bool held) => Set("k" + k, held);
         public static void PressKey(KeyCode k) => latch.Add("k" + k);
         public static void SetAxis(string name, float v) => axes[name] = v;
         public static void SetButton(string name, bool held) => Set("b" + name, held);

@@ -32,7 +32,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) => (T)(object)Engine.Clone(original as Object, null, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, position, rotation);
         public static T[] FindObjectsOfType<T>() => Engine.FindAll(typeof(T)).Cast<T>().ToArray();
-        public static T FindObjectOfType<T>() => Engine.FindAll(typeof(T)).Cast<T>().FirstOrDefault();
     }
 
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
@@ -57,7 +56,6 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (tr.parentT is null || tr.parentT.go.activeInHierarchy);
         public void SetActive(bool value)
         {
@@ -146,14 +144,12 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCo(this, routine);
         public Coroutine StartCoroutine(string methodName)
         {
             var m = Engine.Method(GetType(), methodName, false);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return new Coroutine { done = true }; }
             return Engine.StartCo(this, (IEnumerator)m.Invoke(this, null));
         }
-        public void StopAllCoroutines() { foreach (var c in Engine.coroutines) if (c.owner == this) c.done = true; }
     }
 
     public class YieldInstruction { }
@@ -239,8 +235,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, ls.x), Div(v.y, ls.y), Div(v.z, ls.z));
         }
         public void Rotate(float xAngle, float yAngle, float zAngle) => lr = lr * Quaternion.Euler(xAngle, yAngle, zAngle);
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
     }
 
     public sealed class RectTransform : Transform

@@ -79,6 +79,7 @@ public class PartsTests : GameTest
         Engine.Reset();
         Scenes.Register();
         Do("scene AdmobSample", "wait 1");
+        RewardBasedVideoAd.NextReward = new Reward { Type = "coins", Amount = 5 };
         string log = Out("click TopBannerButton", "click BottomBannerButton", "click HideBannerButton", "click LoadInterstitialButton",
             "click ShowInterstitialButton", "click LoadVideoButton", "click ShowVideoButton");
         Assert.Contains("Banner shown: Top", log);

@@ -31,7 +31,6 @@ public class NetworkDiscovery : MonoBehaviour
     public string broadcastData { get; set; } = "HELLO";
     public bool running { get; private set; }
     public bool isServer { get; private set; }
-    public bool isClient { get; private set; }
     public Dictionary<string, NetworkBroadcastResult> broadcastsReceived { get; private set; }
 
     public bool Initialize() { broadcastsReceived = new(); return true; }
@@ -90,7 +89,6 @@ public class NetworkDiscovery : MonoBehaviour
     {
         running = true;
         isServer = server;
-        isClient = !server;
         s_Running.Add(this);
         return true;
     }
@@ -107,7 +105,7 @@ public class NetworkDiscovery : MonoBehaviour
         m_Udp?.Close();
         m_Timer = null;
         m_Udp = null;
-        running = isServer = isClient = false;
+        running = isServer = false;
         broadcastsReceived?.Clear();
         s_Running.Remove(this);
     }

@@ -45,11 +45,10 @@ public class MatchInfo
     public string address;
     public int port;
     public NetworkID networkId;
-    public NetworkAccessToken accessToken;
 
-    public MatchInfo(CreateMatchResponse matchResponse) : this(matchResponse.address, matchResponse.port, matchResponse.networkId, matchResponse.accessTokenString) { }
-    public MatchInfo(JoinMatchResponse matchResponse) : this(matchResponse.address, matchResponse.port, matchResponse.networkId, matchResponse.accessTokenString) { }
-    MatchInfo(string a, int p, NetworkID id, string token) { address = a; port = p; networkId = id; accessToken = new NetworkAccessToken(token); }
+    public MatchInfo(CreateMatchResponse matchResponse) : this(matchResponse.address, matchResponse.port, matchResponse.networkId) { }
+    public MatchInfo(JoinMatchResponse matchResponse) : this(matchResponse.address, matchResponse.port, matchResponse.networkId) { }
+    MatchInfo(string a, int p, NetworkID id) { address = a; port = p; networkId = id; }
 }
 
 // Replies come at the next network step, as the web service's would come later.

@@ -74,8 +74,6 @@ namespace UnityEngine.Networking
         public byte ReadByte() => (byte)Get(1);
         public short ReadInt16() => (short)Get(2);
         public ushort ReadUInt16() => (ushort)Get(2);
-        public int ReadInt32() => (int)Get(4);
-        public uint ReadUInt32() => (uint)Get(4);
         public float ReadSingle() => BitConverter.Int32BitsToSingle((int)Get(4));
         public bool ReadBoolean() => Get(1) == 1;
         public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
@@ -112,7 +110,6 @@ namespace UnityEngine.Networking
         public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
-        public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new() { var m = new TMsg(); m.Deserialize(reader); return m; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -124,8 +121,7 @@ namespace UnityEngine.Networking
 
     public class NetworkCRC
     {
-        static readonly Dictionary<string, int> s_Scripts = new();
-        public static void RegisterBehaviour(string name, int channel) => s_Scripts[name] = channel;
+        public static void RegisterBehaviour(string name, int channel) { }
     }
 
     public class NetworkConnection
@@ -167,8 +163,6 @@ namespace UnityEngine.Networking.Types
 
     public class NetworkAccessToken
     {
-        readonly string m_Token;
-        public NetworkAccessToken(string strArray) { m_Token = strArray; }
-        public string GetByteString() => m_Token;
+        public NetworkAccessToken(string strArray) { }
     }
 }

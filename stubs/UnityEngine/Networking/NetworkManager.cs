@@ -1,5 +1,4 @@
 // Stand-in for Unity's networking (UNET): NetworkManager and Utility.
-using System.Collections.Generic;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 
@@ -98,7 +97,5 @@ public class NetworkManager : MonoBehaviour
 
 public class Utility
 {
-    static readonly Dictionary<NetworkID, NetworkAccessToken> s_Tokens = new();
-    public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) => s_Tokens[netId] = accessToken;
-    internal static void Reset() => s_Tokens.Clear();
+    public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { }
 }

@@ -42,7 +42,6 @@ internal static class NetHub
         ClientScene.Clear();
         NetworkDiscovery.StopAll();
         Match.NetworkMatch.Reset();
-        Utility.Reset();
         NetworkManager.singleton = null;
     }
 }
