@@ -101,7 +101,5 @@ public class NetworkManager : MonoBehaviour
 
 public class Utility
 {
-    static readonly Dictionary<NetworkID, NetworkAccessToken> s_Tokens = new();
-    public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) => s_Tokens[netId] = accessToken;
-    internal static void Reset() => s_Tokens.Clear();
+    public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { }
 }
