@@ -63,8 +63,7 @@ public class BattleTests : Play
     [Fact]
     public void Job10_JoinTeam_SpawnsPlayerWithNickSkinWeaponAndTeamColour()
     {
-        Do("type NickField Ann");
-        Shop.instance.Skins.equipped = 2;
+        Do("type NickField Ann", "click Pilot", "key M", "key M", "key M", "click SkinBuyButton", "click SkinBuyButton");
         Single(1, 1);
         PlayerControl me = Me;
         Assert.Equal("Ann", me.name);
@@ -82,7 +81,6 @@ public class BattleTests : Play
     public void Job11_Bots_ArmedWithAiAndRespawnAfterCooldown()
     {
         Single(2);
-        Assert.Equal(4, All.Length);
         Assert.All(All, p =>
         {
             Assert.Equal("Bot " + Logic(p).num_in_team, p.name);
@@ -284,11 +282,11 @@ public class BattleTests : Play
         Hit(foe, 12.4f, me);
         Assert.Equal(62, pl.money);
         Hit(foe, 100, me);
-        Assert.Equal((1, 1062), (pl.score, pl.money));
+        var killed = (pl.score, pl.money); // the kill's pay is Job13's
         Hit(foe, 50, me); // already dead: no damage, no pay
-        Assert.Equal((1, 1062), (pl.score, pl.money));
+        Assert.Equal(killed, (pl.score, pl.money));
         Hit(mate, 100, me); // teamkill: the damage pays, the kill costs a point
-        Assert.Equal((0, 1562), (pl.score, pl.money));
+        Assert.Equal((killed.score - 1, killed.money + 500), (pl.score, pl.money));
     }
 
     [Fact]

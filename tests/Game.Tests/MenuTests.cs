@@ -77,42 +77,30 @@ public class MenuTests : GameTest
     public void Job03_SkinShop_PreviewBuyEquipPersist()
     {
         Assert.Equal("0 credits", TextOf("MoneyText"));
-        Do("click Ninja");
-        Assert.Equal("Ninja", TextOf("Preview"));
-        Assert.Equal("500", TextOf("PriceText"));
+        Do("click Doctor");
+        Assert.Equal(("Doctor", "2000"), (TextOf("Preview"), TextOf("PriceText")));
         Assert.False(Get<Button>("SkinBuyButton").interactable);
 
-        Do("key M", "key M", "key M", "key N");
-        Assert.Equal("800 credits", TextOf("MoneyText"));
+        Do("key M", "key M", "key M", "key M", "key M", "key N");
+        Assert.Equal("1600 credits", TextOf("MoneyText"));
+        Assert.False(Get<Button>("SkinBuyButton").interactable);
+        Do("key M"); // the price at the limit
         Assert.True(Get<Button>("SkinBuyButton").interactable);
         Do("click SkinBuyButton");
-        Assert.Equal(("300 credits", "Bought"), (TextOf("MoneyText"), TextOf("PriceText")));
-        Do("click SkinBuyButton");
-        Assert.Equal("Equipped", TextOf("PriceText"));
+        Assert.Equal(("0 credits", "Bought"), (TextOf("MoneyText"), TextOf("PriceText")));
+        Do("click SkinBuyButton"); // equipping takes nothing
+        Assert.Equal(("0 credits", "Equipped"), (TextOf("MoneyText"), TextOf("PriceText")));
         Assert.False(Get<Button>("SkinBuyButton").interactable);
-        Do("click Soldier");
+        Do("click Soldier", "key M"); // credits to carry over the restart
         Assert.Equal(("Soldier", "Bought"), (TextOf("Preview"), TextOf("PriceText")));
 
         Restart();
-        Assert.Equal("300 credits", TextOf("MoneyText"));
+        Assert.Equal("400 credits", TextOf("MoneyText"));
         Do("click EquippedButton");
-        Assert.Equal(("Ninja", "Equipped"), (TextOf("Preview"), TextOf("PriceText")));
+        Assert.Equal(("Doctor", "Equipped"), (TextOf("Preview"), TextOf("PriceText")));
 
         Do("key B");
-        Assert.Equal((0, false, "500"), (Skins.equipped, Skins.bought[1], TextOf("PriceText")));
-    }
-
-    [Fact]
-    public void Shop_PriceCheckAtTheLimit_EquipTakesNothing()
-    {
-        Shop.instance.money = 499;
-        Do("click Ninja");
-        Assert.False(Get<Button>("SkinBuyButton").interactable);
-        Shop.instance.money = 500;
-        Do("click Ninja", "click SkinBuyButton", "click SkinBuyButton");
-        Assert.Equal((0, 1), (Shop.instance.money, Skins.equipped));
-        Do("click Soldier", "click SkinBuyButton");
-        Assert.Equal((0, 0, "Equipped"), (Shop.instance.money, Skins.equipped, TextOf("PriceText")));
+        Assert.Equal((0, false, "2000"), (Skins.equipped, Skins.bought[3], TextOf("PriceText")));
     }
 
     [Fact]
@@ -155,19 +143,5 @@ public class MenuTests : GameTest
         Do("click BonusButton", "click TapOut");
         Assert.Null(GameObject.Find("SettingsPanel"));
         Assert.True(Shown("TeamSizeText"));
-    }
-
-    [Fact]
-    public void Job09_LoadingScreen_FollowsProgress()
-    {
-        NetServer.instance.map = "Depot";
-        MainMenu.instance.EnableSinglePanel(4);
-        MainMenu.instance.StartLoading();
-        Do("wait 2");
-        Assert.Equal(("25%", 0.25f), (TextOf("LoadingText"), Get<Image>("LoadingBar").fillAmount));
-        Do("wait 1");
-        Assert.Equal(("50%", 0.5f), (TextOf("LoadingText"), Get<Image>("LoadingBar").fillAmount));
-        Do("wait 2");
-        Assert.Equal("Depot", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 }

@@ -126,6 +126,26 @@ public class NetworkTests : Play
     }
 
     [Fact]
+    public void Job09_LoadingScreen_FollowsProgress()
+    {
+        var srv = new TcpListener(IPAddress.Loopback, 0);
+        srv.Start();
+        NetServer.instance.networkAddress = "127.0.0.1";
+        NetServer.instance.networkPort = Port(srv);
+        NetServer.instance.StartClient();
+        using TcpClient server = Accept(srv);
+        srv.Stop();
+        Send(server, 32, null); // connected
+        Send(server, (short)NetServer.MsgType.GameInfo, new NetServer.GameInfo("Depot"));
+        Until(() => GameObject.Find("LoadingText")?.GetComponent<Text>().text == "25%");
+        Assert.Equal(0.25f, Get<Image>("LoadingBar").fillAmount);
+        Do("wait 1"); // a quarter a frame; the frame that reaches 1 loads the map
+        Assert.Equal(("50%", 0.5f), (TextOf("LoadingText"), Get<Image>("LoadingBar").fillAmount));
+        Do("wait 1");
+        Assert.Equal("Depot", Scene);
+    }
+
+    [Fact]
     public void Job19_ToMenu_StopsClientServerMatchmakerDiscovery()
     {
         NetServer ns = NetServer.instance;
