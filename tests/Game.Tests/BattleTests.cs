@@ -79,6 +79,9 @@ public class BattleTests : Play
         Assert.Equal("1/1", TextOf("Team1Count"));
         Assert.False(Get<Button>("Team1Button").interactable);
         Assert.True(Get<Button>("Team0Button").interactable);
+        Assert.Contains("already in use", MenuTests.Output(() => Do("click Team0Button", "wait 2"))); // one player a connection
+        Assert.Single(All, p => !Logic(p).is_bot);
+        Assert.Equal("0/1", TextOf("Team0Count"));
     }
 
     [Fact]
@@ -93,11 +96,14 @@ public class BattleTests : Play
             Assert.False(p.GetComponent<PlayerInput>().enabled);
         });
         PlayerControl b = Bot(1);
+        Weapon bw = b.wpn[b.cur_wpn];
+        bw.magazines = 0;
         Hit(b, 1000, Bot(0));
         int f = 0;
         for (; b.hp.value <= 0 && f < 300; f++) Engine.Frame();
         Assert.InRange(f, 140, 155); // 5 s cooldown at 30 frames a second
         Assert.Equal(100, b.hp.value);
+        Assert.Equal(bw.def_magazines, bw.magazines); // armed again
     }
 
     [Fact]
@@ -109,17 +115,27 @@ public class BattleTests : Play
         PlayerControl me = Me;
         Animator anim = me.GetComponent<Animator>();
         Transform rig = CameraRig.instance.transform;
+        // 3.5 m a second by root motion, along the way the camera faces (or its right)
+        Action<string, Func<Vector3>> walk = (axis, way) =>
+        {
+            Vector3 start = me.transform.position;
+            Do("axis " + axis + " 1", "wait 30", "axis " + axis + " 0");
+            Assert.InRange(Vector3.Dot(me.transform.position - start, way()), 3, 4);
+        };
+        walk("Vertical", () => rig.forward);
+        walk("Horizontal", () => rig.rotation * Vector3.right);
         float yaw = rig.eulerAngles.y;
         Do("axis Vertical 1", "wait 1");
-        Assert.Equal(1, anim.GetFloat("Forward"), 2);
-        Assert.Equal(0, anim.GetFloat("Strafe"), 2);
+        Assert.Equal(1, anim.GetFloat("Forward"), 1);
+        Assert.InRange(anim.GetFloat("Strafe"), -0.1, 0.1); // the body faces the look point, beside the camera's line
         Do("axis Mouse X 45", "axis Mouse X 0"); // sensitivity 2: the camera turns right, the body a frame later
         Assert.InRange(rig.eulerAngles.y - yaw, 85, 95);
-        Assert.Equal(0, anim.GetFloat("Forward"), 2);
-        Assert.Equal(1, anim.GetFloat("Strafe"), 2);
+        Assert.InRange(anim.GetFloat("Forward"), -0.1, 0.1);
+        Assert.Equal(1, anim.GetFloat("Strafe"), 1);
         Do("axis Vertical 0");
-        Assert.Same(me.transform, CameraRig.instance.target);
-        Assert.True(Vector3.Distance(rig.position, me.transform.position - rig.forward * 3) < 0.01f);
+        walk("Vertical", () => rig.forward);
+        Assert.Same(me.camera_pivot, CameraRig.instance.target);
+        Assert.True(Vector3.Distance(rig.position, me.camera_pivot.position - rig.forward * 3) < 0.01f);
 
         Weapon w = me.wpn[0];
         Do("hold Fire", "wait 10", "release Fire");
@@ -147,17 +163,25 @@ public class BattleTests : Play
         Do("wait 30");
         PlayerControl me = Me, bot = Bot(1);
         PlayerLogics pl = Logic(me);
-        bot.transform.position = me.transform.position + Vector3.ProjectOnPlane(CameraRig.instance.transform.forward, Vector3.up).normalized * 5;
+        Transform rig = CameraRig.instance.transform;
+        bot.transform.position = me.transform.position + Vector3.ProjectOnPlane(rig.forward, Vector3.up).normalized * 5;
         bot.GetComponent<RadarPoint>().TimeAfterLastShot = 0;
+        Func<float> off = () => Vector3.Angle(rig.forward, bot.transform.position + Vector3.up - rig.position);
+        float before = off();
         Do("wait 2");
+        Assert.True(off() < before - 0.4f); // aim assist turns the camera at level view
         Image dot = bot.GetComponent<RadarPoint>().pointer.GetComponent<Image>();
         Assert.False(dot.enabled);
 
         bot.aim = me.transform.position + Vector3.up;
         Do("wait 2");
-        bot.CallCmdShoot();
-        Until(() => me.hp.value < 100);
-        Do("wait 1");
+        string log = MenuTests.Output(() =>
+        {
+            bot.CallCmdShoot();
+            Until(() => me.hp.value < 100);
+            Do("wait 1");
+        });
+        Assert.DoesNotContain("Exception", log);
         Assert.True(Get<Image>("Blood").color.a > 0);
         Assert.True(dot.enabled);
         Assert.Equal("Enemy", dot.sprite.name);
@@ -178,6 +202,11 @@ public class BattleTests : Play
         Single(1, 0);
         Calm();
         PlayerControl me = Me;
+        Weapon w = me.wpn[0];
+        me.CallCmdShoot();
+        me.CallCmdReload();
+        Do("wait 10");
+        me.CallCmdShoot();
         me.transform.position = new Vector3(5, 0, 5);
         Hit(me, 1000, Bot(1));
         Assert.NotNull(GameObject.Find("DiePanel"));
@@ -189,6 +218,7 @@ public class BattleTests : Play
         Do("click RespawnButton");
         Assert.Equal(100, me.hp.value);
         Assert.Equal(-12, me.transform.position.x);
+        Assert.Equal((12, 4), (w.GetCurAmmo(), w.magazines)); // the weapon full again
         Assert.Null(GameObject.Find("DiePanel"));
     }
 

@@ -72,7 +72,7 @@ public class NetworkTests : Play
     }
 
     [Fact]
-    public void Job07_FindLanGame_JoinsHostProcessLearnsMapAndTeams()
+    public void Job07_FindLanGame_JoinsHostProcessAndPlaysItsBattle()
     {
         string nick = "Host" + Environment.ProcessId, label = nick + " 2 in team", prefs = Path.GetTempFileName();
         var psi = new ProcessStartInfo("dotnet", $"\"{typeof(Program).Assembly.Location}\" --fast --prefs \"{prefs}\"")
@@ -93,6 +93,14 @@ public class NetworkTests : Play
             Until(() => Scene == "Depot" && GameObject.Find("Team1Count") != null && TextOf("Team1Count") == "0/2", pump);
             Do("click Team1Button");
             Until(() => TextOf("Team1Count") == "1/2", pump);
+            // The host's objects reach this client: its own player with the HUD, the others moving.
+            Until(() => All.Length == 4 && GameObject.Find("AmmoText") != null && TextOf("AmmoText") == "12/12", pump);
+            Do("hold Fire"); // a command to the host, whose weapon state comes back
+            Until(() => TextOf("AmmoText") != "12/12", pump);
+            Do("release Fire");
+            PlayerControl other = All.First(p => !p.hasAuthority);
+            Vector3 was = other.transform.position;
+            Until(() => other.transform.position != was, pump);
         }
         finally
         {
