@@ -58,6 +58,8 @@ public class PlayerControl : NetworkBehaviour
   void Awake()
   {
     anim = GetComponent<Animator>();
+    // A client's first RPCs (RpcAddWeapon builds the buy list from it) can come before PlayerLogics.Start.
+    GetComponent<PlayerLogics>().pctrl = this;
   }
 
   void Update()
