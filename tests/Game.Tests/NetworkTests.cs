@@ -133,18 +133,25 @@ public class NetworkTests : Play
         Assert.Equal("Arena", Scene);
     }
 
-    [Fact]
-    public void Job09_LoadingScreen_FollowsProgress()
+    // This client joins a raw server on 127.0.0.1, which tells it the map.
+    static TcpClient JoinRawServer(string map)
     {
         var srv = new TcpListener(IPAddress.Loopback, 0);
         srv.Start();
         NetServer.instance.networkAddress = "127.0.0.1";
         NetServer.instance.networkPort = Port(srv);
         NetServer.instance.StartClient();
-        using TcpClient server = Accept(srv);
+        TcpClient server = Accept(srv);
         srv.Stop();
         Send(server, 32, null); // connected
-        Send(server, (short)NetServer.MsgType.GameInfo, new NetServer.GameInfo("Depot"));
+        Send(server, (short)NetServer.MsgType.GameInfo, new NetServer.GameInfo(map));
+        return server;
+    }
+
+    [Fact]
+    public void Job09_LoadingScreen_FollowsProgress()
+    {
+        using TcpClient server = JoinRawServer("Depot");
         Until(() => GameObject.Find("LoadingText")?.GetComponent<Text>().text == "25%");
         Assert.Equal(0.25f, Get<Image>("LoadingBar").fillAmount);
         Do("wait 1"); // a quarter a frame; the frame that reaches 1 loads the map
@@ -170,18 +177,8 @@ public class NetworkTests : Play
     [Fact]
     public void Job20_Leaving_DroppedClientGoesToMenuLeaverFreesSlot()
     {
-        var srv = new TcpListener(IPAddress.Loopback, 0);
-        srv.Start();
-        NetServer.instance.networkAddress = "127.0.0.1";
-        NetServer.instance.networkPort = Port(srv);
-        NetServer.instance.StartClient();
-        using (TcpClient server = Accept(srv))
-        {
-            Send(server, 32, null); // connected
-            Send(server, (short)NetServer.MsgType.GameInfo, new NetServer.GameInfo("Arena"));
+        using (TcpClient server = JoinRawServer("Arena"))
             Until(() => Scene == "Arena");
-        }
-        srv.Stop();
         Until(() => Scene == "Menu");
 
         NetServer ns = NetServer.instance;

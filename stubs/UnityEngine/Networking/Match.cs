@@ -9,7 +9,6 @@ namespace UnityEngine.Networking.Match;
 public abstract class Response
 {
     public bool success;
-    public string extendedInfo;
 }
 
 public class BasicResponse : Response { }
@@ -100,7 +99,7 @@ public class NetworkMatch : MonoBehaviour
     {
         var e = s_Matches.Find(x => x.id == netId && x.password == (matchPassword ?? ""));
         return Reply(callback, e == null
-            ? new JoinMatchResponse { success = false, extendedInfo = "Match not found or wrong password" }
+            ? new JoinMatchResponse { success = false }
             : new JoinMatchResponse { success = true, address = e.address, port = e.port, networkId = e.id, accessTokenString = e.token });
     }
 
