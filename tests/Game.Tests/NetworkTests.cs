@@ -78,17 +78,19 @@ public class NetworkTests : Play
         var psi = new ProcessStartInfo("dotnet", $"\"{typeof(Program).Assembly.Location}\" --fast --prefs \"{prefs}\"")
         { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
         using Process host = Process.Start(psi);
-        host.OutputDataReceived += (s, e) => { };
+        var mapUp = new System.Threading.ManualResetEventSlim();
+        host.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("--- screen")) mapUp.Set(); };
         host.BeginOutputReadLine();
         Action pump = () => host.StandardInput.WriteLine("wait 1");
         try
         {
-            foreach (string l in new[] { "type NickField " + nick, "set TeamSizeSlider 2", "set MapSlider 1", "click HostButton" })
+            foreach (string l in new[] { "type NickField " + nick, "set TeamSizeSlider 2", "set MapSlider 1", "click HostButton", "wait 10", "show" })
                 host.StandardInput.WriteLine(l);
             Do("click LanButton");
             Until(() => Object.FindObjectsOfType<Text>().Any(t => t.text == label), pump, 1000);
             Do("click UpdateToggle", "click StopButton");
             Assert.False(NetServer.instance.disc.running);
+            Assert.True(mapUp.Wait(30000)); // the host's map is up (in host mode it loads twice) before anyone joins
             Do("click " + label);
             Until(() => Scene == "Depot" && GameObject.Find("Team1Count") != null && TextOf("Team1Count") == "0/2", pump);
             Do("click Team1Button");
