@@ -28,9 +28,9 @@ public class FootPlacement : MonoBehaviour {
 		RaycastHit lrc;
 		RaycastHit rrc;
 		if(Physics.Raycast(lray,out lrc,Mathf.Infinity,rc_mask)){
-			// The rotation is built from the foot's forward crossed with the surface normal, so it
+			// The rotation is built from the foot's right crossed with the surface normal, so it
 			// follows the slope under the foot.
-			Quaternion rot=Quaternion.LookRotation(Vector3.Cross(lfoot.forward,lrc.normal));
+			Quaternion rot=Quaternion.LookRotation(Vector3.Cross(lfoot.right,lrc.normal),lrc.normal);
 			// Raised by the avatar's sole height so the foot rests on the surface rather than in
 			// it.
 			anim.SetIKPosition(AvatarIKGoal.LeftFoot,lrc.point+lrc.normal*anim.leftFeetBottomHeight);
@@ -42,7 +42,7 @@ public class FootPlacement : MonoBehaviour {
 
 		}
 		if(Physics.Raycast(rray,out rrc,Mathf.Infinity,rc_mask)){
-			Quaternion rot=Quaternion.LookRotation(Vector3.Cross(rfoot.forward,rrc.normal));
+			Quaternion rot=Quaternion.LookRotation(Vector3.Cross(rfoot.right,rrc.normal),rrc.normal);
 			anim.SetIKPosition(AvatarIKGoal.RightFoot,rrc.point+rrc.normal*anim.rightFeetBottomHeight);
 			anim.SetIKRotation(AvatarIKGoal.RightFoot,rot);
 			anim.SetIKPositionWeight(AvatarIKGoal.RightFoot,anim.GetFloat("RFootIK"));

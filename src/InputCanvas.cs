@@ -155,17 +155,17 @@ public class InputCanvas : MonoBehaviour {
         {
             NetServer.instance.StopClient();
         }
-        // The client is stopped before the server, and a hosted match is destroyed only while this
-        // peer still serves.
+        // The client is stopped before the server, and a hosted match is destroyed while this peer
+        // still serves, before the server stops.
+        if (NetServer.instance.matchMaker != null)
+        {
+            if (NetworkServer.active && NetServer.instance.matchInfo != null)
+                NetServer.instance.matchMaker.DestroyMatch(NetServer.instance.matchInfo.networkId, null);
+            NetServer.instance.StopMatchMaker();
+        }
         if (NetworkServer.active)
         {
             NetServer.instance.StopServer();
-        }
-        if (NetServer.instance.matchMaker != null)
-        {
-            if (NetworkServer.active)
-                NetServer.instance.matchMaker.DestroyMatch(NetServer.instance.matchInfo.networkId, null);
-            NetServer.instance.StopMatchMaker();
         }
         if (NetServer.instance.disc.running)
         {

@@ -30,8 +30,8 @@ public class ItemPicker : NetworkBehaviour
 
     void OnGUI()
     {
-        // Starts the stack so all buttons would sit centered vertically, then steps upward while
-        // the list is walked backwards.
+        // Starts at the top of the vertically centred stack, then steps down while the list is
+        // walked backwards.
         float cur_pos_y = (Screen.height - pickables.Count * (btn_height + btn_padding)) / 2;
         // Walking backwards keeps the indices valid when a click removes an entry in the loop.
         for (int i = pickables.Count - 1; i >= 0; i--)
@@ -62,7 +62,7 @@ public class ItemPicker : NetworkBehaviour
                     SendMessage("OnPick", obj, SendMessageOptions.DontRequireReceiver);
                     pickables.Remove(obj);
                 }
-                cur_pos_y -= (btn_padding + btn_height);
+                cur_pos_y += (btn_padding + btn_height);
             }
         }
     }

@@ -296,8 +296,7 @@ public class MainMenu : MonoBehaviour
                 //do list update
                 RectTransform container = JoinListContent.transform as RectTransform;
 
-                container.rect.Set(container.rect.x, container.rect.y,
-                                   container.rect.width, btn_paddding +
+                container.sizeDelta = new Vector2(container.sizeDelta.x, btn_paddding +
                                    ((join_btn_pref.transform as RectTransform).rect.height + btn_paddding ) * NetServer.instance.disc.broadcastsReceived.Count
                                   );
 
@@ -326,9 +325,8 @@ public class MainMenu : MonoBehaviour
                     RectTransform rect = but_main.rectTransform();
                     rect.SetParent(JoinListContent.transform, false);
 
-                    rect.rect.Set(btn_paddding, current_pos,
-                                  (JoinListContent.transform as RectTransform).rect.width - btn_paddding * 2, rect.rect.height
-                                 );
+                    rect.anchoredPosition = new Vector2(btn_paddding, -current_pos);
+                    rect.sizeDelta = new Vector2((JoinListContent.transform as RectTransform).rect.width - btn_paddding * 2, rect.rect.height);
 
                     current_pos += btn_paddding + rect.rect.height;
                 }

@@ -106,6 +106,7 @@ public class NetServer : NetworkManager
 
     public override void OnServerDisconnect(NetworkConnection conn)
     {
+        if (conn.playerControllers.Count == 0) return;
         PlayerLogics pl = conn.playerControllers[0].gameObject.GetComponent<PlayerLogics>();
         teams[pl.team].humans_num--;
         teams[pl.team].humans[pl.num_in_team] = false;
@@ -353,6 +354,7 @@ public class NetServer : NetworkManager
 
     private void SetTeam(NetworkMessage message)
     {
+        if (NetworkServer.connections.Contains(message.conn)) return;
         TeamInfo ti = new TeamInfo(0, teams[0]);
         ti.Deserialize(message.reader);
         teams[ti.num] = ti.team;
@@ -361,6 +363,7 @@ public class NetServer : NetworkManager
 
     private void SetGame(NetworkMessage message)
     {
+        if (NetworkServer.connections.Contains(message.conn)) return;
         GameInfo gi = new GameInfo(map);
         gi.Deserialize(message.reader);
         map = gi.map_name;

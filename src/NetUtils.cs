@@ -11,7 +11,7 @@ public class NetUtils {
 
 		IntPtr ptr = Marshal.AllocHGlobal(len);
 
-		Marshal.StructureToPtr(obj, ptr, true);
+		Marshal.StructureToPtr(obj, ptr, false);
 
 		Marshal.Copy(ptr, arr, 0, len);
 

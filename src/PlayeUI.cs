@@ -63,8 +63,9 @@ public class PlayeUI : MonoBehaviour {
             // AIMPOINT
             Vector3 cp = cam.WorldToScreenPoint(ctrl.wpn[ctrl.cur_wpn].aim.point);
             // The ring widens toward the aim point's screen distance from centre at 40 pixels per
-            // second, capped at 32.
-            size = Mathf.MoveTowards(size, Vector2.Distance(new Vector2(cp.x, cp.y), new Vector2(Screen.width / 2f, Screen.height / 2f)), Time.deltaTime * 40);
+            // second, capped at 32; once a frame, in its repaint.
+            if (Event.current.type == EventType.Repaint)
+                size = Mathf.MoveTowards(size, Vector2.Distance(new Vector2(cp.x, cp.y), new Vector2(Screen.width / 2f, Screen.height / 2f)), Time.deltaTime * 40);
             size = Mathf.Clamp(size, 0, 32);
             // Negative z means the aim point is behind the camera, so no crosshair is drawn.
             if (cp.z >= 0)

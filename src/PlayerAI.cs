@@ -132,6 +132,8 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
             }
 			else Curent_timeForReactionSpeed -= Time.deltaTime;
         }
+		else if (Curent_timeForReactionSpeed > 0) Curent_timeForReactionSpeed -= Time.deltaTime;//Память о цели ещё не истекла
+		else alert = false;//Память истекла: цель выбирается заново
 		if (alert) I_have_Target_Can_Destroy();//Если всё-таки ИИ был обнаружен, то входим в состояние тревоги
 		else Patrol();
 
@@ -244,7 +246,7 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
 
 	private bool CheckVisibility()//ФУНКЦИЯ ДЛЯ Проверки на видимость цели
 	{
-		if (players != null)
+		if (PlayerSpine != null)
         {
             RaycastHit hit;
             Ray ray = new Ray(ctrl.wpn[ctrl.cur_wpn].Hole.position - ctrl.wpn[ctrl.cur_wpn].Hole.forward * 0.15f, PlayerSpine.transform.position - (ctrl.wpn[ctrl.cur_wpn].Hole.position - ctrl.wpn[ctrl.cur_wpn].Hole.forward * 0.15f));
@@ -309,8 +311,6 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
 			alert = true;
 			Curent_timeForReactionSpeed = Memory * ReactionSpeed;
 		}
-		else
-			alert = false;
 	}
 
 	private void Shoot()//ФУНКЦИЯ ДЛЯ ЭМУЛИРОВАНИЯ ТОГО, ЧТО ИИ ЕСТЬ ЧЕЛОВЕЧЕСКАЯ ПЕРЕДЫШКА МЕЖДУ ВЫСТРЕЛАМИ
@@ -375,7 +375,7 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
 			case Difficulty.normal:
 				Memory = 10;
 				AvarageCountFire = 7;//Количество выстрелов за один раз
-				AvarageBreakBetwenFire = 12f;//Время передышки после стрельбы
+				AvarageBreakBetwenFire = 1.8f;//Время передышки после стрельбы
 				ReactionSpeed = 0.3f;//Скорость реакции
 				Scatter = 0.3f;//Пределы расброса
 				Speed_for_Accuracy = 0.1f;//Скорость изменения точки прицела внутри радиуса расброса
@@ -408,6 +408,7 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
 		if (players != null)
         {
 			PlayerSpine = null;
+			Player = null;
             float distance = 600;
             for (int i = 0; i < players.Length; i++)
             {
@@ -425,7 +426,7 @@ public class PlayerAI : MonoBehaviour {//Искусственный интелл
 					}
 				}
             }
-			PlayerSpine = Player.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Spine).gameObject;
+			if (Player != null) PlayerSpine = Player.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Spine).gameObject;
 		}
     }
 }

@@ -105,8 +105,8 @@ public class Shop : MonoBehaviour
       bought[i]=false;
       }
       bought[0] = true;
-      Shop.instance.UpdateCur();
       equipped=0;
+      Shop.instance.UpdateCur();
     }
 
     public void Load() // загрузка при старте

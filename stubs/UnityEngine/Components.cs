@@ -162,6 +162,7 @@ namespace UnityEngine
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => ikPosWeight[(int)goal] = value;
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) => ikRotWeight[(int)goal] = value;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPos[(int)goal];
+        public Quaternion GetIKRotation(AvatarIKGoal goal) => ikRot[(int)goal];
         public float GetIKPositionWeight(AvatarIKGoal goal) => ikPosWeight[(int)goal];
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => Find(transform, humanBoneId.ToString());
         static Transform Find(Transform t, string n)

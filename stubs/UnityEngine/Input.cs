@@ -57,6 +57,15 @@ namespace UnityEngine
 
     public sealed class GUIStyle { }
 
+    // The stand-in calls OnGUI once a frame: that call is the repaint.
+    public enum EventType { Repaint }
+
+    public sealed class Event
+    {
+        public static Event current { get; } = new Event();
+        public EventType type => EventType.Repaint;
+    }
+
     public class GUI
     {
         static List<(Rect rect, string label)> buttons = new List<(Rect, string)>();

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -96,6 +97,17 @@ public class BattleTests : Play
             Assert.False(p.GetComponent<PlayerInput>().enabled);
         });
         PlayerControl b = Bot(1);
+        Calm();
+        PlayerAI ai = b.GetComponent<PlayerAI>();
+        ai.enabled = true;
+        Func<bool> alert = () => (bool)typeof(PlayerAI).GetField("alert", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ai);
+        b.SendMessage("OnBulletHit", Bot(0).netId.Value);
+        b.SendMessage("OnBulletHit", Bot(1, 1).netId.Value); // a mate's stray bullet
+        Assert.True(alert());
+        Hit(Bot(0), 1000, b);
+        Hit(Bot(0, 1), 1000, b);
+        Assert.DoesNotContain("Exception", MenuTests.Output(() => Do("wait 110"))); // 3 s of memory, no living enemy
+        Assert.Equal((null, false), (ai.Player, alert()));
         Weapon bw = b.wpn[b.cur_wpn];
         bw.magazines = 0;
         Hit(b, 1000, Bot(0));

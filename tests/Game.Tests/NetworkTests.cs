@@ -133,6 +133,8 @@ public class NetworkTests : Play
         Do("wait 5");
         Assert.True(NetworkServer.active);
         Assert.Equal("Arena", Scene);
+        Do("click MenuButton", "wait 2", "click OnlineButton", "wait 1"); // the host's match goes with it
+        Assert.Equal(new[] { "Cup 1/4" }, Labels("MatchList"));
     }
 
     // This client joins a raw server on 127.0.0.1, which tells it the map.
@@ -186,6 +188,19 @@ public class NetworkTests : Play
         NetServer ns = NetServer.instance;
         ns.networkPort = FreePort();
         Do("wait 1", "set TeamSizeSlider 1", "click HostButton", "wait 5");
+        string log = MenuTests.Output(() =>
+        {
+            using (var c = new TcpClient()) // leaves before adding a player; what it tells the server is not taken
+            {
+                c.Connect(IPAddress.Loopback, ns.networkPort);
+                Until(() => NetworkServer.connections.Count == 2);
+                Send(c, (short)NetServer.MsgType.TeamInfo, new NetServer.TeamInfo(0, new NetServer.Team(5)));
+                Send(c, (short)NetServer.MsgType.GameInfo, new NetServer.GameInfo("Depot"));
+            }
+            Until(() => NetworkServer.connections.Count == 1);
+        });
+        Assert.DoesNotContain("Exception", log);
+        Assert.Equal((1, "Arena", "Arena"), (ns.teams[0].max_humans, ns.map, Scene));
         using (var c = new TcpClient())
         {
             c.Connect(IPAddress.Loopback, ns.networkPort);

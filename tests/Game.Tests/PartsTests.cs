@@ -17,6 +17,7 @@ public class PartsTests : GameTest
     }
 
     struct Pair { public int a; public float b; }
+    struct Named { public string name; public int a; }
 
     static string Out(params string[] lines) { return MenuTests.Output(() => Do(lines)); }
     static AdController Ads => AdController.singleton;
@@ -129,6 +130,12 @@ public class PartsTests : GameTest
         object back = new Pair();
         NetUtils.ByteArrayToStructure(bytes, ref back);
         Assert.Equal(pair, (Pair)back);
+        for (int i = 0; i < 3; i++) // fresh memory holds no old string to free
+        {
+            object named = new Named();
+            NetUtils.ByteArrayToStructure(NetUtils.StructureToByteArray(new Named { a = i, name = "Ann" }), ref named);
+            Assert.Equal(new Named { a = i, name = "Ann" }, (Named)named);
+        }
     }
 
     [Fact]
@@ -182,6 +189,7 @@ public class PartsTests : GameTest
         Assert.Equal(2, p.calls);
         Assert.Equal(new Vector3(-0.2f, 0, 0), anim.GetIKPosition(AvatarIKGoal.LeftFoot));
         Assert.Equal(new Vector3(0.2f, 0, 0), anim.GetIKPosition(AvatarIKGoal.RightFoot));
+        Assert.True(Quaternion.Angle(Quaternion.identity, anim.GetIKRotation(AvatarIKGoal.LeftFoot)) < 0.01f); // along the foot, on the ground
         Assert.Equal((1f, 0f), (anim.GetIKPositionWeight(AvatarIKGoal.LeftFoot), anim.GetIKPositionWeight(AvatarIKGoal.RightFoot)));
         Assert.Equal(0, anim.GetFloat("Speed"));
         anim.SetState(2);

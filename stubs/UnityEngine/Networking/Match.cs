@@ -72,8 +72,6 @@ public class NetworkMatch : MonoBehaviour
 
     internal static void Reset() { s_Matches.Clear(); s_NextId = 1; }
 
-    internal static void Forget(NetworkManager host) => s_Matches.RemoveAll(e => (object)e.host == host);
-
     public Coroutine CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword, ResponseDelegate<CreateMatchResponse> callback)
     {
         var m = GetComponent<NetworkManager>();

@@ -63,7 +63,6 @@ public class NetworkManager : MonoBehaviour
     {
         if (!NetworkServer.active || NetworkServer.manager != this) return;
         NetworkServer.Shutdown();
-        NetworkMatch.Forget(this);
     }
 
     public static void Shutdown()
