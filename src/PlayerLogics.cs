@@ -218,8 +218,6 @@ public class PlayerLogics : NetworkBehaviour // только для игрока
     [param: In]
     set
     {
-      int netId = value;
-      uint dirtyBit = 4u;
       // With a host client the hook must be called by hand, because the host does not receive its
       // own state updates.
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
@@ -228,7 +226,7 @@ public class PlayerLogics : NetworkBehaviour // только для игрока
         this.SetTeam(value);
         base.syncVarHookGuard = false;
       }
-      base.SetSyncVar<int>(netId, ref team, dirtyBit);
+      base.SetSyncVar<int>(value, ref team, 4u);
     }
   }
   public int Networkskin
@@ -240,15 +238,13 @@ public class PlayerLogics : NetworkBehaviour // только для игрока
     [param: In]
     set
     {
-      int netId = value;
-      uint dirtyBit = 8u;
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
       {
         base.syncVarHookGuard = true;
         this.SetSkin(value);
         base.syncVarHookGuard = false;
       }
-      base.SetSyncVar<int>(netId, ref skin, dirtyBit);
+      base.SetSyncVar<int>(value, ref skin, 8u);
     }
   }
   public int Networknum_in_team
