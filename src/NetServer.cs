@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 using UnityEngine.SceneManagement;
-using Instantiator = UnityEngine.Object;
 
 public class NetServer : NetworkManager
 {
