@@ -103,7 +103,7 @@ public class PlayerLogics : NetworkBehaviour // только для игрока
     // Money is taken before spawning, so a failed spawn still costs the price.
     Networkmoney = money - PrefabManager.GetWeapon(num).GetComponent<Weapon>().price;
 
-    Weapon wp = (Instantiate(PrefabManager.GetWeapon(num)) as GameObject).GetComponent<Weapon>();
+    Weapon wp = Instantiate(PrefabManager.GetWeapon(num)).GetComponent<Weapon>();
     NetworkServer.Spawn(wp.gameObject);/* Создаем объект на сервере и у клиентов */
 
     // Dropping the old weapon in the same slot before adding the new one keeps one weapon per

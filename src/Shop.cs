@@ -66,7 +66,7 @@ public class Shop : MonoBehaviour
       if (name != null)
       for (int i = 0; i < name.Length; i++) 
       {
-        Button b = (UnityEngine.Object.Instantiate(btn_pref) as GameObject).GetComponent<Button>();//создали под х кнопку
+        Button b = UnityEngine.Object.Instantiate(btn_pref).GetComponent<Button>();//создали под х кнопку
         b.transform.SetParent(Content.transform, false);// задали кнопке родителя из canvas
         b.GetComponentInChildren<Text>().text = name[i];// задали ей имена
         // A copy of the index is needed, or every lambda would capture the final value of i.
