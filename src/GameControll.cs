@@ -85,19 +85,19 @@ public class GameControll : NetworkBehaviour {
         // Teams 0 and 1 only; index 0 fills the left columns and any other the right.
         for (int i = 0; i < 2; i++)
         {
-            foreach (NetworkInstanceId str in NetServer.instance.teams[i].players)
+            foreach (NetworkInstanceId id in NetServer.instance.teams[i].players)
             {
                 // Each player id must resolve to a local object, or GetComponent fails on null.
-                PlayerControl s = ClientScene.FindLocalObject(str).GetComponent<PlayerControl>();
-                PlayerLogics logics = ClientScene.FindLocalObject(str).GetComponent<PlayerLogics>();
+                PlayerControl ctrl = ClientScene.FindLocalObject(id).GetComponent<PlayerControl>();
+                PlayerLogics logics = ClientScene.FindLocalObject(id).GetComponent<PlayerLogics>();
                 if (i == 0)
                 {                  
-                    InputCanvas.instance.result.team1Name.text += s.name+"\n";
+                    InputCanvas.instance.result.team1Name.text += ctrl.name+"\n";
                     InputCanvas.instance.result.team1Score.text += logics.score+"\n"; ;
                     teamScore += logics.score;                       
                 } else
                 {
-                    InputCanvas.instance.result.team2Name.text += s.name + "\n";
+                    InputCanvas.instance.result.team2Name.text += ctrl.name + "\n";
                     InputCanvas.instance.result.team2Score.text += logics.score + "\n"; ;
                     teamScore1 += logics.score;
                 }

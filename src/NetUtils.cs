@@ -24,13 +24,13 @@ public class NetUtils {
 	{
 		int len = Marshal.SizeOf(obj);
 
-		IntPtr i = Marshal.AllocHGlobal(len);
+		IntPtr ptr = Marshal.AllocHGlobal(len);
 
-		Marshal.Copy(bytearray,0,i,len);
+		Marshal.Copy(bytearray,0,ptr,len);
 
-		obj = Marshal.PtrToStructure(i,obj.GetType());
+		obj = Marshal.PtrToStructure(ptr,obj.GetType());
 
 		// free the allocated memory
-		Marshal.FreeHGlobal(i);
+		Marshal.FreeHGlobal(ptr);
 	}
 }

@@ -16,7 +16,7 @@ public class RadarControl : MonoBehaviour // скрипт для радара
   public Sprite redTeamSpr; // Для красного командной текстуры
   public bool isRadarActive; // Для того, чтобы можно было центр карты изменять и при этом активность радара выключать
   public float ScaleRadar; // для масштаба текстур на радаре
-  private GameObject[] players;
+  private GameObject[] pointers;
 
   public RadarPoint[] pointerObj;
 
@@ -115,12 +115,12 @@ public class RadarControl : MonoBehaviour // скрипт для радара
     {
       
       pointerObj = FindObjectsOfType<RadarPoint>();
-      players = GameObject.FindGameObjectsWithTag("RadarPointer");
+      pointers = GameObject.FindGameObjectsWithTag("RadarPointer");
       // Pointers and points are paired by array index; a length mismatch throws and is swallowed
       // by the empty catch.
-      for (int i = 0; i < players.Length; i++)
+      for (int i = 0; i < pointers.Length; i++)
       {
-        pointerObj[i].pointer = players[i].GetComponent<Transform>();
+        pointerObj[i].pointer = pointers[i].GetComponent<Transform>();
         pointerObj[i].pointer.transform.localScale = new Vector3(1f, 1f, 1f);
         pointerObj[i].pointer.transform.localPosition = new Vector3(0f, 0f, 0f);
         if (mainPlayer != null)
