@@ -93,12 +93,12 @@ public class GameControll : NetworkBehaviour {
                 if (i == 0)
                 {                  
                     InputCanvas.instance.result.team1Name.text += ctrl.name+"\n";
-                    InputCanvas.instance.result.team1Score.text += logics.score+"\n"; ;
+                    InputCanvas.instance.result.team1Score.text += logics.score+"\n";
                     teamScore += logics.score;                       
                 } else
                 {
                     InputCanvas.instance.result.team2Name.text += ctrl.name + "\n";
-                    InputCanvas.instance.result.team2Score.text += logics.score + "\n"; ;
+                    InputCanvas.instance.result.team2Score.text += logics.score + "\n";
                     teamScore1 += logics.score;
                 }
             }

@@ -18,8 +18,7 @@ public class Logger : MonoBehaviour {
     /// </summary>
     public static string ColorToHex(Color32 color)
     {
-        string hex = "#" + color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2") + color.a.ToString("X2");
-        return hex;
+        return "#" + color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2") + color.a.ToString("X2");
     }
 
     /// <summary>
@@ -28,10 +27,8 @@ public class Logger : MonoBehaviour {
     void RebuildList()
     {
         text.text = string.Empty;
-        float c = 0;
         foreach (string str in logs)
         {
-            c++;
             text.text += "\n" + str;
         }
     }

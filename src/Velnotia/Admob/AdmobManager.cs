@@ -95,8 +95,7 @@ namespace Velnotia.Admob
 		/// </summary>
 		public BannerView RequestBanner(AdPosition position, AdSize bannerSize = null)
 		{
-			string adUnitId;
-			adUnitId = AndroidBannerId;
+			string adUnitId = AndroidBannerId;
 
 			if (bannerSize == null)
 				bannerSize = AdSize.Banner;
@@ -111,8 +110,7 @@ namespace Velnotia.Admob
 
 		public void RequestInterstitial()
 		{
-			string adUnitId;
-			adUnitId = AndroidInterstitialId;
+			string adUnitId = AndroidInterstitialId;
 
 			// An interstitial is not reloaded. A fresh object with its own handlers replaces it,
 			// and the old one is destroyed first.
@@ -138,8 +136,7 @@ namespace Velnotia.Admob
 					return;
 			}
 
-			string adUnitId;
-			adUnitId = AndroidRewardedVideoId;
+			string adUnitId = AndroidRewardedVideoId;
 
 			_rewardBasedVideo = RewardBasedVideoAd.Instance;
 
