@@ -55,7 +55,7 @@ public abstract class Play : GameTest
 public class BattleTests : Play
 {
     [Fact]
-    public void Job05_SinglePlay_FillsBothTeamsWithBots()
+    public void SinglePlay_FillsBothTeamsWithBots()
     {
         Single(2);
         Assert.Equal("Arena", Scene);
@@ -66,7 +66,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job10_JoinTeam_SpawnsPlayerWithNickSkinWeaponAndTeamColour()
+    public void JoinTeam_SpawnsPlayerWithNickSkinWeaponAndTeamColour()
     {
         Do("type NickField Ann", "click Pilot", "key M", "key M", "key M", "click SkinBuyButton", "click SkinBuyButton");
         Single(1, 1);
@@ -86,7 +86,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job11_Bots_ArmedWithAiAndRespawnAfterCooldown()
+    public void Bots_ArmedWithAiAndRespawnAfterCooldown()
     {
         Single(2);
         Assert.All(All, p =>
@@ -119,7 +119,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job12_Control_MovesTurnsFiresReloadsAndSwitches()
+    public void Control_MovesTurnsFiresReloadsAndSwitches()
     {
         Do("click ControlsButton", "set ShootModeSlider 1", "click Back1");
         Single(1, 0);
@@ -168,7 +168,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job13_Shooting_DamagesRewardsKillsAndShowsBloodAndRadar()
+    public void Shooting_DamagesRewardsKillsAndShowsBloodAndRadar()
     {
         Single(1, 0);
         Calm();
@@ -209,7 +209,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job14_Death_CountsDownThenRespawnButtonRestoresPlayer()
+    public void Death_CountsDownThenRespawnButtonRestoresPlayer()
     {
         Single(1, 0);
         Calm();
@@ -235,7 +235,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job15_BuyWeapon_PaysAndReplacesSlotOrIsRefused()
+    public void BuyWeapon_PaysAndReplacesSlotOrIsRefused()
     {
         Single(1, 0);
         PlayerControl me = Me;
@@ -256,7 +256,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job16_Pickups_TakeWeaponAddMagazineAndRespawnItem()
+    public void Pickups_TakeWeaponAddMagazineAndRespawnItem()
     {
         Single(1, 0);
         Calm();
@@ -276,7 +276,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job17_Hud_ShowsPlayerStateRadarMatesAndHealthBars()
+    public void Hud_ShowsPlayerStateRadarMatesAndHealthBars()
     {
         Single(2, 0);
         Calm();
@@ -298,7 +298,7 @@ public class BattleTests : Play
     }
 
     [Fact]
-    public void Job18_RoundEnd_ShowsScoresSlowsTimeStopsPlayers()
+    public void RoundEnd_ShowsScoresSlowsTimeStopsPlayers()
     {
         Single(1, 0);
         Calm();
@@ -328,7 +328,7 @@ public class BattleTests : Play
         Hit(foe, 12.4f, me);
         Assert.Equal(62, pl.money);
         Hit(foe, 100, me);
-        var killed = (pl.score, pl.money); // the kill's pay is Job13's
+        var killed = (pl.score, pl.money); // the kill's pay is tested with shooting
         Hit(foe, 50, me); // already dead: no damage, no pay
         Assert.Equal(killed, (pl.score, pl.money));
         Hit(mate, 100, me); // teamkill: the damage pays, the kill costs a point

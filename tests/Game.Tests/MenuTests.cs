@@ -30,7 +30,7 @@ public class MenuTests : GameTest
     static Shop.GenericShop Skins => Shop.instance.Skins;
 
     [Fact]
-    public void Job01_MenuStart_LoadsDefaultsThenStoredValues()
+    public void MenuStart_LoadsDefaultsThenStoredValues()
     {
         Assert.Equal("Noob", Get<InputField>("NickField").text);
         Assert.Equal("Team size: 3", TextOf("TeamSizeText"));
@@ -55,7 +55,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Job02_Settings_SavedAndBackAfterRestart()
+    public void Settings_SavedAndBackAfterRestart()
     {
         Do("type NickField Alice", "set TeamSizeSlider 2", "set MapSlider 1",
            "click ControlsButton", "set ShootModeSlider 1", "set CamSensSlider 5", "click Back1",
@@ -74,7 +74,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Job03_SkinShop_PreviewBuyEquipPersist()
+    public void SkinShop_PreviewBuyEquipPersist()
     {
         Assert.Equal("0 credits", TextOf("MoneyText"));
         Do("click Doctor");
@@ -104,7 +104,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Job04_MenuPanels_SinglePanelLayersBannerExit()
+    public void MenuPanels_SinglePanelLayersBannerExit()
     {
         Do("click ControlsButton");
         Assert.Null(GameObject.Find("MainPanel"));

@@ -57,7 +57,7 @@ public class NetworkTests : Play
     static string[] Labels(string list) => Get<Transform>(list).GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
 
     [Fact]
-    public void Job06_HostLan_BroadcastsAndStopsWhenTeamFull()
+    public void HostLan_BroadcastsAndStopsWhenTeamFull()
     {
         NetServer ns = NetServer.instance;
         ns.networkPort = FreePort();
@@ -72,7 +72,7 @@ public class NetworkTests : Play
     }
 
     [Fact]
-    public void Job07_FindLanGame_JoinsHostProcessAndPlaysItsBattle()
+    public void FindLanGame_JoinsHostProcessAndPlaysItsBattle()
     {
         string nick = "Host" + Environment.ProcessId, label = nick + " 2 in team", prefs = Path.GetTempFileName();
         var psi = new ProcessStartInfo("dotnet", $"\"{typeof(Program).Assembly.Location}\" --fast --prefs \"{prefs}\"")
@@ -113,7 +113,7 @@ public class NetworkTests : Play
     }
 
     [Fact]
-    public void Job08_InternetMatches_ListJoinFailAndCreate()
+    public void InternetMatches_ListJoinFailAndCreate()
     {
         var srv = new TcpListener(IPAddress.Loopback, 0);
         srv.Start();
@@ -153,7 +153,7 @@ public class NetworkTests : Play
     }
 
     [Fact]
-    public void Job09_LoadingScreen_FollowsProgress()
+    public void LoadingScreen_FollowsProgress()
     {
         using TcpClient server = JoinRawServer("Depot");
         Until(() => GameObject.Find("LoadingText")?.GetComponent<Text>().text == "25%");
@@ -165,7 +165,7 @@ public class NetworkTests : Play
     }
 
     [Fact]
-    public void Job19_ToMenu_StopsClientServerMatchmakerDiscovery()
+    public void ToMenu_StopsClientServerMatchmakerDiscovery()
     {
         NetServer ns = NetServer.instance;
         ns.networkPort = FreePort();
@@ -179,7 +179,7 @@ public class NetworkTests : Play
     }
 
     [Fact]
-    public void Job20_Leaving_DroppedClientGoesToMenuLeaverFreesSlot()
+    public void Leaving_DroppedClientGoesToMenuLeaverFreesSlot()
     {
         using (TcpClient server = JoinRawServer("Arena"))
             Until(() => Scene == "Arena");

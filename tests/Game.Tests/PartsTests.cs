@@ -23,7 +23,7 @@ public class PartsTests : GameTest
     static AdController Ads => AdController.singleton;
 
     [Fact]
-    public void Job21_Banners_TopBottomHide()
+    public void Banners_TopBottomHide()
     {
         Do("click BonusButton");
         string log = Out("click TopBannerButton", "click BottomBannerButton", "click HideBannerButton");
@@ -32,7 +32,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job22_Interstitial_LoadedFlagAndShowOnlyWhenLoaded()
+    public void Interstitial_LoadedFlagAndShowOnlyWhenLoaded()
     {
         Do("click BonusButton");
         Assert.Equal("", Out("click ShowInterstitialButton"));
@@ -44,7 +44,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job23_RewardedVideo_LoadOnceShowRewardTimer()
+    public void RewardedVideo_LoadOnceShowRewardTimer()
     {
         Do("click BonusButton");
         string log = Out("click LoadVideoButton", "click LoadVideoButton");
@@ -71,7 +71,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job24_AdmobSample_ButtonsFillInfoLabel()
+    public void AdmobSample_ButtonsFillInfoLabel()
     {
         Do("scene AdmobSample", "wait 1", "click LoadInterstitialButton");
         Assert.Equal("Info:\n", TextOf("InfoLabel"));
@@ -93,7 +93,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job25_FloatOrigin_RecentresRootsKeepsOffset()
+    public void FloatOrigin_RecentresRootsKeepsOffset()
     {
         FloatOrigin fo = new GameObject("Origin").AddComponent<FloatOrigin>();
         Do("wait 1");
@@ -108,7 +108,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job25_Immortal_KeepsFirstOfANameAcrossScenes()
+    public void Immortal_KeepsFirstOfANameAcrossScenes()
     {
         GameObject first = new GameObject("Keeper");
         Probe p = first.AddComponent<Probe>();
@@ -122,7 +122,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job25_NetUtils_StructToBytesAndBack()
+    public void NetUtils_StructToBytesAndBack()
     {
         var pair = new Pair { a = 7, b = 2.5f };
         byte[] bytes = NetUtils.StructureToByteArray(pair);
@@ -139,7 +139,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job25_LookParts_MouseLookClampsLookAtCamCopiesHealthBarCutoff()
+    public void LookParts_MouseLookClampsLookAtCamCopiesHealthBarCutoff()
     {
         MouseLook ml = new GameObject("Look").AddComponent<MouseLook>();
         LookAtCam lc = new GameObject("Face").AddComponent<LookAtCam>();
@@ -164,7 +164,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job25_AnimatorParts_FeetFromHipHeightParametersOnExitStrafeAims()
+    public void AnimatorParts_FeetFromHipHeightParametersOnExitStrafeAims()
     {
         GameObject ground = new GameObject("Ground");
         ground.transform.position = new Vector3(0, -0.5f, 0);
@@ -205,7 +205,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job26_NetworkMessages_SurviveWriteAndRead()
+    public void NetworkMessages_SurviveWriteAndRead()
     {
         var team = new NetServer.Team(2) { humans_num = 1 };
         team.players[1] = new NetworkInstanceId(7);
@@ -220,7 +220,7 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void Job26_PlayerLogics_FullAndDeltaState()
+    public void PlayerLogics_FullAndDeltaState()
     {
         PlayerLogics a = UnityEngine.Object.Instantiate(Scenes.Player).GetComponent<PlayerLogics>();
         PlayerLogics b = UnityEngine.Object.Instantiate(Scenes.Player).GetComponent<PlayerLogics>();
